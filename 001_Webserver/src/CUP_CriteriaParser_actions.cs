@@ -1,4 +1,4 @@
-using Autodesk.Productstream.Compass.Webserver.Application.ListElement;
+using static Autodesk.Productstream.Compass.Webserver.Application.ListElement;
 using System;
 using TUVienna.CS_CUP.Runtime;
 

@@ -1,7 +1,7 @@
 using System;
 using TUVienna.CS_CUP.Runtime;
 using System.Collections;
-using Autodesk.Productstream.Compass.Webserver.Application.ListElement;
+using static Autodesk.Productstream.Compass.Webserver.Application.ListElement;
 
 /// <summary>
 /// Terminal symbol codes for the criteria grammar; EOF is 0 and error is 1, matching EOF_sym and

@@ -863,7 +863,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 
 			if ((fontString != null) && (fontString.Length > 0) && (string.Compare(fontString, "%PARENT", true) != 0)) {
 				LOGFONT lfLogFont = new LOGFONT( fontString.Split(new char[] { ',' }) );
-				font = System.Drawing.Font.FromLogFont(lfLogFont);
+				font = lfLogFont.ToFont();
 				fontInfo.Size = System.Web.UI.WebControls.FontUnit.Point(Convert.ToInt32(font.SizeInPoints));
 				fontInfo.Bold = font.Bold;
 				fontInfo.Italic = font.Italic;

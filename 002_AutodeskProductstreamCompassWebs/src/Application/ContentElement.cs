@@ -7,7 +7,6 @@ using Autodesk.Productstream.Compass.Webserver.ComInterop;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
 using Autodesk.Productstream.Compass;
 using Compass2000Server;
-using Autodesk.Productstream.Compass.Configuration;
 
 namespace Autodesk.Productstream.Compass.Webserver.Application
 {

@@ -1,8 +1,5 @@
 using System;
 using Compass2000Server;
-using Autodesk.Productstream.Compass.Webserver.Configuration.ModalElementData;
-using Autodesk.Productstream.Compass.Webserver.Serialization;
-using Autodesk.Productstream.Compass.Webserver.Utilities;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
 

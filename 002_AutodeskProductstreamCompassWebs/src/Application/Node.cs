@@ -1,7 +1,6 @@
 using System;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
-using Autodesk.Productstream.Compass.Webserver.Configuration.WebElements;
 using Autodesk.Productstream.Compass.Webserver.Application;
 
 namespace Autodesk.Productstream.Compass.Webserver.Application

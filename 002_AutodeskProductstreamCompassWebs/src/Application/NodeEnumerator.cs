@@ -1,6 +1,6 @@
 using System.Collections;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.ContentElement;
+using static Autodesk.Productstream.Compass.Webserver.Application.ContentElement;
 namespace Autodesk.Productstream.Compass.Webserver.Application {
 	/// <summary>
 	///This class is a helper for iterating over the secondary children of the given node

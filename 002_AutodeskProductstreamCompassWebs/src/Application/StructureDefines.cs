@@ -1,11 +1,7 @@
 using Compass2000Server;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.Resources;
-using Autodesk.Productstream.Compass.Webserver.Logging;
-using Autodesk.Productstream.Compass.Webserver.Serialization;
 using Autodesk.Productstream.Compass.Webserver.Configuration;
-using Autodesk.Productstream.Compass.Webserver.Configuration.ModalElementData;
 
 namespace Autodesk.Productstream.Compass.Webserver.Application
 {

@@ -538,7 +538,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         /// Records where the last update's data came from: nothing yet, the database, or saved
         /// state.
         /// </summary>
-        protected enum UpdateStates { None, FromDatabase, FromSaved };
+        protected enum UpdateStates { None, FromDatabase, FromSaved, SimpleDataRefresh };
 
         // This just returns an empty node list containing no XmlNodes
         protected class EmptyNodeList : XmlNodeList

@@ -1,6 +1,5 @@
 using System;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.Resources;
 
 namespace Autodesk.Productstream.Compass.Webserver.Application {
 	/// <summary>

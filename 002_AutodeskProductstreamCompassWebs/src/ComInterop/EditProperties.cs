@@ -11,6 +11,8 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		CheckBox,
 		Image,
 		EditDropDownList,
-		Picture
+		Picture,
+		EdtProp_Alpha = EditDropDownList,
+		EdtProp_List = DropDownList
 	}
 }

@@ -27,6 +27,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		MB_DEFBUTTON2		= 0x00000100,
 		MB_DEFBUTTON3		= 0x00000200,
 		MB_DEFBUTTON4		= 0x00000300,
-		MB_TASKMODAL		= 0x00002000
+		MB_TASKMODAL		= 0x00002000,
+		MBI_RETRY			= 0x00010000
 	};
 }

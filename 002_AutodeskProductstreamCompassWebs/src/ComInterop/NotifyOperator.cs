@@ -13,6 +13,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		ShowMaster = 20,
 		UpdateInternal = 103,
 		LastActiveViewOnInsert = 1024,
-		ForceRefresh = 1025
+		ForceRefresh = 1025,
+		NotifyPageChanged = 1026
 	}
 }

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using Autodesk.Productstream.Compass.Webserver.Application;
-using Autodesk.Productstream.Compass.Webserver.Application.EditWindowElement;
-using Autodesk.Productstream.Compass.Webserver.Application.ControlWindowElement;
+using static Autodesk.Productstream.Compass.Webserver.Application.EditWindowElement;
+using static Autodesk.Productstream.Compass.Webserver.Application.ControlWindowElement;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -145,7 +145,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
             }
             WebConfigurationComponent webComponent = null;
             String fullPath = null;
-            comObject.GetFullPathName(ref fullPath);
+            comObject.GetFullPathName(out fullPath);
             fullPath = fullPath.ToUpper();
 
             if (_componentDictionary.ContainsKey(fullPath))

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using Autodesk.Productstream.Compass.Webserver.CommonInterop;
 using Autodesk.Productstream.Compass.Webserver.Application;
-using Autodesk.Productstream.Compass.Webserver.Controls;
 
 using Compass2000Server;
 
@@ -89,7 +87,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
         public bool CheckCondition(string Name)
         {
             bool pMatched = false;
-            this.RecordBuffer.CheckCondition(Name, ref pMatched);
+            this.RecordBuffer.CheckCondition(Name, out pMatched);
             return pMatched;
         }
 

@@ -217,7 +217,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		public int GetRecordByKey(IWebRecord pBuffer, out IWebRecord ppBuffer)
 		{
 		    RecordBuffer record = null;
-			int error = Selection.GetRecordByKey(pBuffer == null? null : pBuffer.ComRecord, ref record);
+			int error = Selection.GetRecordByKey(pBuffer == null? null : pBuffer.ComRecord, out record);
 			ppBuffer = _application.Types.GetRecord(record);
 			return error;
 		}

@@ -8,7 +8,6 @@ using Autodesk.Productstream.Compass.Webserver.Application;
 using Autodesk.Productstream.Compass.Webserver.Configuration;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
 
-using FieldOperator = Autodesk.Productstream.Compass.Webserver.Configuration.FieldOperator;
 
 namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 {

@@ -2,13 +2,8 @@ using System;
 using System.IO;
 using System.Xml;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.Search;
 using Autodesk.Productstream.Compass.Webserver.UI.WebControls;
-using Autodesk.Productstream.Compass.Webserver.UI.WebForms;
-using Autodesk.Productstream.Compass.Webserver.UI.WebForms.Fields.Attachment;
-using Autodesk.Productstream.Compass.Webserver.UI.WebForms.Utils;
 using System.Web;
-using Autodesk.Productstream.Compass.Webserver.UI.UserControl;
 using Autodesk.Productstream.Compass.Webserver.UI.Pages;
 using System.Web.UI.WebControls;
 

@@ -5,10 +5,8 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.Resources;
 using Autodesk.Productstream.Compass.Webserver.UI.WebControls;
 using Autodesk.Productstream.Compass.Webserver.UI.Pages;
-using Autodesk.Productstream.Compass.Webserver.UI.Controls;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Dialog {
     /// <summary>

@@ -340,7 +340,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         {
             get
             {
-                return this.postEventArgumentID;
+                return postEventArgumentID;
             }
         }
 

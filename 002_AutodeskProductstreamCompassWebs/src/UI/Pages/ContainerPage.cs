@@ -5,7 +5,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Autodesk.Productstream.Compass.Webserver.Application;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.Resources;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Pages {
 	/// <summary>

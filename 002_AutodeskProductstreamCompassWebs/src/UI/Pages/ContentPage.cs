@@ -6,8 +6,6 @@ using System.Web.UI.WebControls;
 using Autodesk.Productstream.Compass.Webserver.Application;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
-using Autodesk.Productstream.Compass.Webserver.UI.Controls;
-using Autodesk.Productstream.Compass.Webserver.UI.Controls.Web;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 {

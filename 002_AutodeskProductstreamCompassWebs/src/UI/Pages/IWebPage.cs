@@ -1,7 +1,6 @@
 using System.Web;
 using System.Web.UI;
 
-using Autodesk.Productstream.Compass.Webserver.UI.Controls;
 using Autodesk.Productstream.Compass.Webserver.Application;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
 

@@ -8,10 +8,6 @@ using System.Web.UI.HtmlControls;
 using Autodesk.Productstream.Compass.Webserver;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
 using Autodesk.Productstream.Compass.Webserver.UI.WebControls;
-using Autodesk.Productstream.Compass.Webserver.UI.WebForms;
-using Autodesk.Productstream.Compass.Webserver.UI.UserControl;
-using Autodesk.Productstream.Compass.Webserver.Search;
-using Autodesk.Productstream.Compass.Webserver.UI.WebForms.Attributes;
 using Autodesk.Productstream.Compass.Webserver.UI.Pages;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
@@ -58,7 +54,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             ////////////////////////////////////////////////////
             // get the record
             recordid = Convert.ToInt32(Request.Params["recid"]);
-            int stid = WebElement.StructureId;
+            string stid = WebElement.StructureId;
             record = Folder.GetRecordAtRecId(recordid);
             record.Load(null);
             int containernr = Convert.ToInt32(Request.Params["dnr"]);

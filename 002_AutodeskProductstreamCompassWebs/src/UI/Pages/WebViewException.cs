@@ -7,10 +7,8 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
 using Autodesk.Productstream.Compass.Webserver.Application;
-using Autodesk.Productstream.Compass.Webserver.UI.Controls;
 using Autodesk.Productstream.Compass.Webserver.Configuration;
 using System.Resources;
-using Autodesk.Productstream.Compass.Webserver.Resources;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Pages {
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.UI.UserControl;
 
 namespace Autodesk.Productstream.Compass
 {

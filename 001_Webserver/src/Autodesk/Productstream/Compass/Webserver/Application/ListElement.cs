@@ -10,6 +10,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
+using ListView = Autodesk.Productstream.Compass.Webserver.Configuration.WebViews.ListView;
 using System.Drawing;
 
 namespace Autodesk.Productstream.Compass.Webserver.Application
@@ -1052,6 +1053,18 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             /// decimals above them. It is 0 for non-number fields.
             /// </summary>
             public int Length; // Have to be public to be visible for all Fieldtypes. Set in internal ListTableView
+
+            /// <summary>
+            /// Values of FieldType: a column shows its substituted field value, or for a date the
+            /// record's value of the column the field value names.
+            /// </summary>
+            public struct AttributeType
+            {
+                public const int FIELDTYPE_STRING = 0;
+                public const int FIELDTYPE_NUMBER = 1;
+                public const int FIELDTYPE_DATE = 2;
+                public const int FIELDTYPE_PATTERN = 3;
+            }
 
             protected Field(Field field, bool isFilterable, ComInterop.WebConfigurationComponent listConfiguration, IDictionary globalObjectCollection)
                 : this(field._field, isFilterable, listConfiguration, globalObjectCollection)

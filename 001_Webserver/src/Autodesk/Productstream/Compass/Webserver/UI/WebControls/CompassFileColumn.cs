@@ -1,8 +1,6 @@
 using System;
 using System.Web.UI.WebControls;
-using Autodesk.Productstream.Compass.Webserver.Application.ListElement;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.ComInterop.Collection;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 {

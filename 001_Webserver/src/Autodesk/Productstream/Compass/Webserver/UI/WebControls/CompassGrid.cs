@@ -12,16 +12,13 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Configuration;
 
-using Autodesk.Productstream.Compass.Webserver.WidgetPattern;
 using Autodesk.Productstream.Compass.Webserver.Application;
 using Autodesk.Productstream.Compass.Webserver.UI.Pages;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
-using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews.ListView;
-using Autodesk.Productstream.Compass.Webserver.Resources;
-using Autodesk.Productstream.Compass.Webserver.Application.ContentElement;
+using static Autodesk.Productstream.Compass.Webserver.Application.ContentElement;
 
 using CompassField = Autodesk.Productstream.Compass.Webserver.Application.ListElement.Field;
-using Autodesk.Productstream.Compass.Webserver.Application.ListElement;
+using static Autodesk.Productstream.Compass.Webserver.Application.ListElement;
 using AjaxControlToolkit;
 #endregion
 

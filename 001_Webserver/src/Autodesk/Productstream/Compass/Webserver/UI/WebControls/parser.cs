@@ -2,7 +2,6 @@ using System;
 using System.Collections;  /*for the Stack class*/
 using System.IO;
 using TUVienna.CS_CUP.Runtime;
-using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews.ListView.Field;
 
 /// <summary>
 /// LR parser run by the CS_CUP runtime. Its tables are unpacked once in the static constructor, and

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Autodesk.Productstream.Compass.Webserver.WebServerApplication" Language="C#" %>

@@ -1,0 +1,1 @@
+// PNG transparency needs no fix in current browsers; kept because every page loads it.

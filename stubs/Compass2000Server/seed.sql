@@ -1,0 +1,68 @@
+-- Seed of the stand-in back-end server's database (PostgreSQL); drops and recreates its tables.
+DROP TABLE IF EXISTS USERS, DOCUMENTS, FOLDERS;
+
+CREATE TABLE USERS (
+	RECID serial PRIMARY KEY,
+	NAME text UNIQUE NOT NULL,
+	PASSWORD text NOT NULL,
+	GROUPS text,
+	ISADMIN boolean NOT NULL DEFAULT false,
+	ENV text
+);
+INSERT INTO USERS (NAME, PASSWORD, GROUPS, ISADMIN, ENV) VALUES
+	('admin', 'admin', 'ADMIN,ENGINEERING', true, ''),
+	('user', 'user', 'ENGINEERING', false, ''),
+	('newpw', 'newpw', 'ENGINEERING', false, 'CHANGE_PWD=1');
+
+CREATE TABLE DOCUMENTS (
+	RECID serial PRIMARY KEY,
+	AIMKEY text UNIQUE NOT NULL,
+	TITLE text,
+	PAGES integer,
+	CREATED date,
+	STATUS text,
+	FILENAME text
+);
+INSERT INTO DOCUMENTS (AIMKEY, TITLE, PAGES, CREATED, STATUS, FILENAME) VALUES
+	('D-0001', 'Assembly drawing pump housing', 3, '2015-02-11', 'released', 'pump_housing.dwg'),
+	('D-0002', 'Assembly instructions gearbox', 24, '2016-07-30', 'released', 'gearbox_instructions.pdf'),
+	('D-0003', 'Axle specification', 7, '2019-11-05', 'draft', 'axle_spec.docx'),
+	('D-0004', 'Bearing catalogue', 120, '2014-04-18', 'released', 'bearings.pdf'),
+	('D-0005', 'Bill of materials conveyor', 12, '2021-01-22', 'in review', 'conveyor_bom.xlsx'),
+	('D-0006', 'Bolt torque table', 2, '2017-09-09', 'released', 'bolt_torque.xlsx'),
+	('D-0007', 'Cable routing plan', 9, '2022-03-14', 'draft', 'cable_routing.dwg'),
+	('D-0008', 'Calibration report sensor A', 5, '2018-06-01', 'released', 'calibration_a.pdf'),
+	('D-0009', 'Change request 17', 1, '2023-05-08', 'in review', 'cr17.docx'),
+	('D-0010', 'Circuit diagram control unit', 4, '2016-12-12', 'released', 'control_unit.dwg'),
+	('D-0011', 'Design review minutes', 6, '2020-08-19', 'released', 'review_minutes.docx'),
+	('D-0012', 'Drive shaft drawing', 2, '2015-10-27', 'obsolete', 'drive_shaft.dwg'),
+	('D-0013', 'Electrical safety test', 15, '2019-02-02', 'released', 'safety_test.pdf'),
+	('D-0014', 'Enclosure sheet metal part', 3, '2021-09-30', 'draft', 'enclosure.dwg'),
+	('D-0015', 'Failure mode analysis', 31, '2018-01-15', 'in review', 'fmea.xlsx'),
+	('D-0016', 'Flange detail', 1, '2014-11-03', 'obsolete', 'flange.dwg'),
+	('D-0017', 'Gasket material data', 8, '2017-03-21', 'released', 'gasket_data.pdf'),
+	('D-0018', 'Hydraulic schematic', 10, '2020-02-29', 'released', 'hydraulics.dwg'),
+	('D-0019', 'Installation manual', 56, '2022-10-10', 'released', 'installation.pdf'),
+	('D-0020', 'Lifting lug calculation', 11, '2016-05-05', 'draft', 'lifting_lug.xlsx'),
+	('D-0021', 'Maintenance schedule', 14, '2023-01-09', 'released', 'maintenance.xlsx'),
+	('D-0022', 'Motor data sheet', 2, '2015-06-16', 'released', 'motor.pdf'),
+	('D-0023', 'Nameplate layout', 1, '2019-07-07', 'draft', 'nameplate.dwg'),
+	('D-0024', 'Packaging specification', 5, '2021-04-12', 'released', 'packaging.docx'),
+	('D-0025', 'Pressure test protocol', 13, '2017-12-01', 'released', 'pressure_test.pdf'),
+	('D-0026', 'Quality plan', 22, '2018-09-24', 'in review', 'quality_plan.docx'),
+	('D-0027', 'Risk assessment', 18, '2022-06-06', 'released', 'risk.xlsx'),
+	('D-0028', 'Shaft seal drawing', 2, '2014-08-08', 'released', 'shaft_seal.dwg'),
+	('D-0029', 'Software release notes', 9, '2023-09-18', 'draft', 'release_notes.txt'),
+	('D-0030', 'Test plan prototype', 27, '2020-11-11', 'released', 'test_plan.docx'),
+	('D-0031', 'User manual', 80, '2021-12-20', 'released', 'user_manual.pdf'),
+	('D-0032', 'Welding procedure', 6, '2016-02-14', 'obsolete', 'welding.pdf');
+
+CREATE TABLE FOLDERS (
+	RECID serial PRIMARY KEY,
+	AIMKEY text UNIQUE NOT NULL,
+	NAME text
+);
+INSERT INTO FOLDERS (AIMKEY, NAME) VALUES
+	('F-0001', 'Projects'),
+	('F-0002', 'Standards'),
+	('F-0003', 'Archive');

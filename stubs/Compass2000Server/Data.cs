@@ -24,7 +24,7 @@ namespace Compass2000Server
 			if (definition == null)
 				throw Server.Fail("Folder " + name + " not found");
 			foreach (Dictionary<string, object> column in Server.Query(user.Connection,
-				"SELECT column_name, data_type, character_maximum_length, numeric_precision, numeric_scale FROM information_schema.columns WHERE table_name=@p0 ORDER BY ordinal_position",
+				"SELECT column_name, data_type, character_maximum_length, numeric_precision, numeric_precision_radix, numeric_scale FROM information_schema.columns WHERE table_name=@p0 ORDER BY ordinal_position",
 				DBTableName.ToLowerInvariant()))
 			{
 				string type = (string)column["data_type"];
@@ -35,7 +35,9 @@ namespace Compass2000Server
 					: type == "date" ? FieldTypeEnum.adDBDate
 					: type.StartsWith("timestamp") ? FieldTypeEnum.adDBTimeStamp
 					: type == "boolean" ? FieldTypeEnum.adBoolean : FieldTypeEnum.adVarChar);
-				lengths.Add(Convert.ToInt32(column["character_maximum_length"] ?? column["numeric_precision"] ?? 255));
+				// Binary precisions (integers, floats) are given in bits: report decimal digits.
+				int length = Convert.ToInt32(column["character_maximum_length"] ?? column["numeric_precision"] ?? 255);
+				lengths.Add(Convert.ToInt32(column["numeric_precision_radix"] ?? 10) == 2 ? (int)Math.Ceiling(length * Math.Log10(2)) : length);
 				decimals.Add(Convert.ToInt32(column["numeric_scale"] ?? 0));
 			}
 		}

@@ -5,6 +5,9 @@ set -euo pipefail
 top=$(cd "$(dirname "$0")" && pwd)
 . "$top/site.conf"
 site=$top/site
+mkdir -p "$RUN_DIR"
+exec 9>"$RUN_DIR/start.lock"
+flock 9 # one start or stop at a time
 
 stop() {
 	for f in "$RUN_DIR/nginx.pid" "$RUN_DIR/fastcgi.pid"; do
@@ -17,7 +20,8 @@ stop() {
 		rm -f "$f"
 	done
 }
-if [ "${1:-}" = stop ]; then stop; exit 0; fi
+stop
+[ "${1:-}" = stop ] && exit 0
 
 pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null
 (cd / && runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 -v u="$DB_USER" -v p="$DB_PASSWORD" -v d="$DB_NAME") <<'SQL'
@@ -27,12 +31,11 @@ SQL
 PGPASSWORD=$DB_PASSWORD psql -q -h "$PGHOST" -p "$PGPORT" -U "$DB_USER" "$DB_NAME" -v ON_ERROR_STOP=1 -f "$top/stubs/Compass2000Server/seed.sql" >/dev/null
 
 dotnet build "$top/Webserver.csproj" -nologo -v q "-clp:ErrorsOnly;NoSummary"
-mkdir -p "$site/temp" "$WORK_DIR" "$RUN_DIR"
-
-stop
+mkdir -p "$site/temp" "$WORK_DIR"
 WEBSERVER_WORK=$WORK_DIR setsid fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$FASTCGI_PORT \
-	</dev/null >"$RUN_DIR/fastcgi.log" 2>&1 &
-echo $! >"$RUN_DIR/fastcgi.pid"
+	</dev/null >"$RUN_DIR/fastcgi.log" 2>&1 9>&- &
+fcgi=$!
+echo $fcgi >"$RUN_DIR/fastcgi.pid"
 
 cat >"$RUN_DIR/nginx.conf" <<CONF
 pid $RUN_DIR/nginx.pid;
@@ -59,10 +62,11 @@ http {
 	}
 }
 CONF
-nginx -p "$RUN_DIR" -e "$RUN_DIR/error.log" -c "$RUN_DIR/nginx.conf" </dev/null >>"$RUN_DIR/error.log" 2>&1
+nginx -p "$RUN_DIR" -e "$RUN_DIR/error.log" -c "$RUN_DIR/nginx.conf" </dev/null >>"$RUN_DIR/error.log" 2>&1 9>&-
 
 url=http://127.0.0.1:$HTTP_PORT/Login.aspx
 for i in $(seq 180); do
+	kill -0 $fcgi 2>/dev/null || break
 	code=$(curl -s -o /dev/null -m 170 -w '%{http_code}' "$url" || true)
 	case $code in 000|502|504) sleep 1 ;; *) echo "site running at $url (HTTP $code)"; exit 0 ;; esac
 done

@@ -103,7 +103,7 @@ namespace Compass2000Server
 
 		public IMenu GetMenu(IViewBase pView, string Name) { return MenuItem.First(User.Menu(Name), User); }
 		public IMenu GetMenuRec(RecordBuffer pFocusedRecord, CompassSelection pSelected, string Name) { return GetMenu(null, Name); }
-		public int GetChkMenuCommand(IViewBase pView, string MenuName, int Command) { return GetChkMenuCommandRec(null, null, MenuName, Command); }
+		public int GetChkMenuCommand(IViewBase pView, string MenuName, int Command) { return GetChkMenuCommandRec(FocusOf(pView), null, MenuName, Command); }
 
 		/// <summary>1 (enabled) unless the item sets state; record commands without a focused record are disabled (0); unknown items -1.</summary>
 		public int GetChkMenuCommandRec(RecordBuffer pFocused, CompassSelection pSelected, string MenuName, int Command)
@@ -116,7 +116,14 @@ namespace Compass2000Server
 			return item.HasAttribute("state") ? int.Parse(item.GetAttribute("state")) : 1;
 		}
 
-		public void DoMenuCommand(IViewBase pView, string MenuName, int Command) { DoMenuCommandRec(null, null, MenuName, Command); }
+		public void DoMenuCommand(IViewBase pView, string MenuName, int Command) { DoMenuCommandRec(FocusOf(pView), null, MenuName, Command); }
+
+		/// <summary>The first record the view has in focus, or null.</summary>
+		private static RecordBuffer FocusOf(IViewBase view)
+		{
+			CompassSelection focus = view == null ? null : view.get_Focus(view);
+			return focus != null && focus.Count > 0 ? focus.GetRecordAt(0) : null;
+		}
 
 		/// <summary>
 		/// Runs the item's command: "delete" deletes the focused record, "refresh" reloads the views,

@@ -184,7 +184,11 @@ namespace Compass2000Server
 		int Execute(RecordBuffer pBuf);
 	}
 
-	public interface IViewBase { }
+	/// <summary>A view of the client; the server asks it for the focused records.</summary>
+	public interface IViewBase
+	{
+		CompassSelection get_Focus(IViewBase pView);
+	}
 
 	public interface IFolder
 	{

@@ -20,5 +20,20 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		{
 			get { return _viewBase; }
 		}
+
+		/// <summary>
+		/// The view's focused records; null for a view that keeps no focus.
+		/// </summary>
+		public Compass2000Server.CompassSelection get_Focus(Compass2000Server.IViewBase pView)
+		{
+			try
+			{
+				return _application.Types.GetComSelection(_viewBase.get_Focus(_viewBase));
+			}
+			catch (System.NotImplementedException)
+			{
+				return null;
+			}
+		}
 	}
 }

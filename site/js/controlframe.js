@@ -1,0 +1,1 @@
+// Frame script of the ControlFrame helper page; loadFrame (renderable.js) skips this page's frame.

@@ -32,8 +32,8 @@ public class criteriaSym {
 /// this parser.
 /// </summary>
 public class reverseSym {
-	public const int SEMICOLON = 3;
-	public const int STRING = 2;
+	public const int SEMICOLON = 2;
+	public const int STRING = 3;
 	public const int EOF = 0;
 	public const int error = 1;
 

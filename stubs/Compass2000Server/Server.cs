@@ -175,7 +175,7 @@ namespace Compass2000Server
 			if (inner.StartsWith("=="))
 				return Condition(inner.Substring(2), user, folder, record) ? "TRUE" : "FALSE";
 			if (parts.Length > 0 && parts[0] == "DBSPEC_ISNULL")
-				return "COALESCE(" + arg + ",'')";
+				return "COALESCE(" + arg + ", '')";
 			if (parts.Length > 0 && parts[0] == "DBSPEC_DATE")
 				return "DATE '" + DateTime.ParseExact(arg, "yyyyMMdd", CultureInfo.InvariantCulture).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'";
 			return Field(inner, folder, record) ?? string.Empty;

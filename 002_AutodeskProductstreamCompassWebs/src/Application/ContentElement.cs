@@ -97,7 +97,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			if (HasWhereStatementChanged)
 				dataRefresh = UpdateStates.FromDatabase;
 
-			if (dataRefresh == UpdateStates.FromDatabase)
+			if (dataRefresh == UpdateStates.FromDatabase || dataRefresh == UpdateStates.SimpleDataRefresh)
 			{
 				// After rebuilding, the state drops to FromSaved so DoRefresh repaints once
 				// without reloading again.
@@ -388,6 +388,18 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			if (Operation == NotifyOperator.Invalidate)
 			{
 				dataRefresh = UpdateStates.FromDatabase;
+				return;
+			}
+
+			// A page change (new sort or filter) is queued like a record action, so the next
+			// DoRefresh drops the cached selection and builds it again.
+			if (Operation == NotifyOperator.NotifyPageChanged)
+			{
+				lock(notifyActions)
+				{
+					notifyActions[RecID] = Operation;
+				}
+				setUpdateFromSaved();
 				return;
 			}
 			

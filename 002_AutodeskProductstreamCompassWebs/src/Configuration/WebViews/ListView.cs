@@ -40,7 +40,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews
 						{
 							for (WebConfigurationComponent field = iterator.Component; field != null; field = iterator.Component)
 							{
-								_fields.Add(new Field(field));
+								_fields.Add(new Field(this, field));
 								iterator.Next();
 							}
 						}
@@ -88,16 +88,20 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews
 
 		/// <summary>
 		/// One configured column. Its filters are kept per structure string (the list's place in
-		/// the window tree) for the lifetime of the view.
+		/// the window tree) in the stored form that parser reads back: "1;" then per token
+		/// operator, url-encoded value and sensitive flag, each later token led by its AND (1) or
+		/// OR (0) combination, every value ended by ';'.
 		/// </summary>
 		public class Field : IField, IWebField
 		{
+			private ListView _view;
 			private WebConfigurationComponent _component;
-			private Dictionary<string, Filter> _filters = new Dictionary<string, Filter>();
+			private Dictionary<string, string> _filters = new Dictionary<string, string>();
 			private Color _backColor = Color.Empty;
 
-			public Field(WebConfigurationComponent component)
+			public Field(ListView view, WebConfigurationComponent component)
 			{
+				_view = view;
 				_component = component;
 			}
 
@@ -148,13 +152,44 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews
 				return _filters.ContainsKey(structureString);
 			}
 
+			/// <summary>
+			/// The stored filter, read back by parser. With createNew the filter comes from the
+			/// criteria typed into the column's criteria box instead, through CriteriaParser; no
+			/// criteria give no filter. An expression the grammar rejects throws.
+			/// </summary>
 			public IFilter getFilter(string structureString, bool createNew, ListElement list)
 			{
-				Filter filter;
-				if (!_filters.TryGetValue(structureString, out filter) && createNew)
+				string stored;
+				ListElement.Field listField = list == null ? null : list.Fields[_view.Fields.IndexOf(this)];
+				if (createNew)
 				{
-					filter = new Filter();
-					_filters[structureString] = filter;
+					TextBox criteria = CriteriaControl as TextBox;
+					string text = criteria == null ? string.Empty : criteria.Text.Trim();
+					if (text.Length == 0)
+						return null;
+					CriteriaParser criteriaParser = new CriteriaParser(new CriteriaScanner(text, listField is ListElement.DateField));
+					criteriaParser.Field = listField;
+					criteriaParser.parse();
+					stored = criteriaParser.FilterString;
+				}
+				else if (!_filters.TryGetValue(structureString, out stored))
+				{
+					return null;
+				}
+
+				Filter filter = new Filter();
+				Filter.PutIntoThreadContext(filter);
+				new parser(new FilterStringScanner(stored)).parse();
+				filter.IsActive = true;
+				// A plain word means "contains"; the search panel's "starts with" turns it into
+				// that operator on text columns.
+				if (createNew && IsStartsWith == "true" && listField is ListElement.StringField)
+				{
+					foreach (IFilterToken token in filter)
+					{
+						if (token.Operator == (int)ListElement.StringOperator.Contains)
+							token.Operator = (int)ListElement.StringOperator.Starts;
+					}
 				}
 				return filter;
 			}
@@ -162,29 +197,25 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews
 			public IFilter getActiveFilter(string structureString, bool createNew, ListElement list)
 			{
 				IFilter filter = getFilter(structureString, createNew, list);
-				return (filter != null && filter.IsActive) || createNew ? filter : null;
+				return filter != null && filter.IsActive ? filter : null;
 			}
 
 			public IFilter getInactiveFilter(string structureString, bool createNew, ListElement list)
 			{
 				IFilter filter = getFilter(structureString, createNew, list);
-				return (filter != null && !filter.IsActive) || createNew ? filter : null;
+				return filter != null && !filter.IsActive ? filter : null;
 			}
 
 			public void setFilter(IFilter filter, string structureString)
 			{
-				Filter stored = getFilter(structureString, true, null) as Filter;
-				stored.Tokens.Clear();
-				stored.IsActive = filter.IsActive;
+				string stored = "1;";
+				bool isFirst = true;
 				foreach (IFilterToken token in filter)
 				{
-					stored.CreateToken();
-					IFilterToken copy = stored.Tokens[stored.Tokens.Count - 1];
-					copy.Value = token.Value;
-					copy.Operator = token.Operator;
-					copy.IsSensitive = token.IsSensitive;
-					copy.IsAndCombination = token.IsAndCombination;
+					stored += token.ToString(isFirst);
+					isFirst = false;
 				}
+				_filters[structureString] = stored;
 			}
 
 			public void deleteFilter(string structureString)

@@ -190,10 +190,19 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages {
 
 		// called for all requests
 		private void aquireLockOnCache(){
+			// One request at a time builds and reads the list's cached rows (CustomData).
+			System.Threading.Monitor.Enter(listElement);
+			cacheLocked = true;
 		}
 
 		private void releaseLockOnCache(){
+			if (cacheLocked) {
+				cacheLocked = false;
+				System.Threading.Monitor.Exit(listElement);
+			}
 		}
+
+		private bool cacheLocked;
 		
 		// cleanup for all requests
 		public override void Dispose(){

@@ -970,7 +970,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                 }
                 this.DataSource = dt;
 
-                if (this.ItemClientEvents.ContainsKey("onKeyup"))
+                if (this.ItemClientEvents.ContainsKey("onKeyUp"))
                 {
                     Dictionary<string, string> clientEvents = this.ItemClientEvents;
                     clientEvents["onKeyUp"] = clientEvents["onKeyUp"] + "releaseKey();";
@@ -1589,7 +1589,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             this.addDataToCache();
             // Called here because Render skips base.Render. The overridden PrepareControlHierarchy
             // also runs markItems, so row styles are final before they are written.
-            base.PrepareControlHierarchy();
+            this.PrepareControlHierarchy();
 
             this.AddAttributesToRender(writer);
             writer.RenderBeginTag(HtmlTextWriterTag.Table);

@@ -16,15 +16,15 @@ namespace Autodesk.Productstream.Compass.Webserver
 		}
 
 		/// <summary>
-		/// Adds sourcePath/fileName as the entry fileName; a file that cannot be read is logged
-		/// and left out.
+		/// Adds sourcePath/fileName as the entry fileName (a rooted fileName by its name alone); a
+		/// file that cannot be read is logged and left out.
 		/// </summary>
 		public void WriteFileToZip(string fileName, string sourcePath, java.util.zip.ZipOutputStream zipStream)
 		{
 			try
 			{
 				byte[] content = File.ReadAllBytes(Path.Combine(sourcePath, fileName));
-				zipStream.putNextEntry(new java.util.zip.ZipEntry(fileName));
+				zipStream.putNextEntry(new java.util.zip.ZipEntry(Path.IsPathRooted(fileName) ? Path.GetFileName(fileName) : fileName));
 				zipStream.write(content, 0, content.Length);
 				zipStream.closeEntry();
 			}

@@ -95,7 +95,18 @@ namespace Compass2000Server
 		public string GetTextListFromID(string ID, ref int pSelectedItem) { return User.FindText(ID) ?? string.Empty; }
 		public bool CheckCondition(IViewBase pView, string Name) { return Server.Condition(Name, User, this, null); }
 		public bool CheckConditionRec(RecordBuffer pFocusedRecord, CompassSelection pSelected, string Name) { return Server.Condition(Name, User, this, pFocusedRecord); }
-		public int CallFunction(IViewBase pView, string FuncName, string Arg, string Text) { return User.CallFunction(string.Empty, FuncName, Arg, Text); }
+		/// <summary>
+		/// m_Refresh_All tells the calling view to reload its records; other functions are the user's.
+		/// </summary>
+		public int CallFunction(IViewBase pView, string FuncName, string Arg, string Text)
+		{
+			if (pView != null && string.Compare(FuncName, "m_Refresh_All", true) == 0)
+			{
+				pView.NotifyAction(10, string.Empty, 0);
+				return 0;
+			}
+			return User.CallFunction(string.Empty, FuncName, Arg, Text);
+		}
 		public int CallFunctionRec(RecordBuffer pFocusedRecord, CompassSelection pSelected, string FuncName, string Arg, string Text) { return User.CallFunction(string.Empty, FuncName, Arg, Text); }
 
 		/// <summary>Nothing is cached.</summary>
@@ -356,7 +367,7 @@ namespace Compass2000Server
 		public CompassFolder Folder { get { return folder; } }
 		public string EntityType { get { return folder.EntityType; } }
 
-		/// <summary>The condition that finds this record by its key, e.g. AIMKEY='D-0001'.</summary>
+		/// <summary>The condition that finds this record by its key, e.g. AIMKEY='1001'.</summary>
 		public string KeyWhere { get { return folder.KeyField + "='" + Server.Format(Values[folder.KeyField]).Replace("'", "''") + "'"; } }
 
 		List<string> Written()

@@ -184,10 +184,11 @@ namespace Compass2000Server
 		int Execute(RecordBuffer pBuf);
 	}
 
-	/// <summary>A view of the client; the server asks it for the focused records.</summary>
+	/// <summary>A view of the client; the server asks it for the focused records and tells it of changes.</summary>
 	public interface IViewBase
 	{
 		CompassSelection get_Focus(IViewBase pView);
+		void NotifyAction(int Operation, string TableName, int RecID);
 	}
 
 	public interface IFolder

@@ -384,12 +384,27 @@ namespace Compass2000Server
 		public void SetRootRecord(RecordBuffer pRec) { rootRecord = pRec; }
 		public bool isConnected() { return name != null; }
 
-		/// <summary>The tree of the settings' &lt;config type="..."&gt; entry; edits stay in this user's copy.</summary>
+		/// <summary>
+		/// The tree of the settings' &lt;config type="..."&gt; entry. The server keeps each user's
+		/// trees as that user's profile, so edits (sort order, last folder) hold for later logins.
+		/// </summary>
 		public IConfigurationComponent GetConfiguration(CONFIGTYPE Type)
 		{
-			XmlNode root = Settings.DocumentElement.SelectSingleNode("config[@type='" + Type + "']/*");
-			return root == null ? null : new ConfigComponent((XmlElement)root);
+			XmlElement root;
+			lock (profiles)
+			{
+				if (!profiles.TryGetValue(name + "|" + Type, out root))
+				{
+					root = (XmlElement)Settings.DocumentElement.SelectSingleNode("config[@type='" + Type + "']");
+					if (root == null)
+						return null;
+					profiles[name + "|" + Type] = root = (XmlElement)root.CloneNode(true);
+				}
+			}
+			return new ConfigComponent((XmlElement)root.SelectSingleNode("*"));
 		}
+
+		static readonly Dictionary<string, XmlElement> profiles = new Dictionary<string, XmlElement>(StringComparer.OrdinalIgnoreCase);
 
 		/// <summary>Server functions the client calls by name; unknown names do nothing and return 0.</summary>
 		public int CallFunction(string aimkey, string FuncName, string arg1, string argopt)

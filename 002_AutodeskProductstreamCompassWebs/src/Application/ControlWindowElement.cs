@@ -280,6 +280,9 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 				{
 					// updates activeview, too. Needed for menu generation.
 					movementView.IsLastActiveView = true;
+					// A root view without child views shows the folder itself, so the record is
+					// focused there.
+					movementView.Focus(record.RecID);
 				}
 				else
 				{

@@ -35,5 +35,10 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 				return null;
 			}
 		}
+
+		public void NotifyAction(int Operation, string TableName, int RecID)
+		{
+			_viewBase.NotifyAction((NotifyOperator)Operation, TableName, RecID);
+		}
 	}
 }

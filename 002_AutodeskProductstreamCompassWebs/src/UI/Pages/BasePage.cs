@@ -98,7 +98,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                 // Cached per page instance; if WorkDirectory was null the mapping is attempted
                 // again on the next read.
                 if (this._physicalDownloadDirectory == null)
-                    this._physicalDownloadDirectory = this.MapPathSecure(this.DownloadDirectory);
+                    this._physicalDownloadDirectory = this.DownloadDirectory;
                 return this._physicalDownloadDirectory;
             }
         }

@@ -129,6 +129,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 			string arg;
 			while ((arg = GlobalFunctions.GetNextVArg(ref argument)) != null)
 			{
+				string original = arg;
 				arg = arg.ToLower();
 				if (arg.StartsWith(silentString))
 				{
@@ -140,7 +141,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 				}
 				else if (arg.StartsWith(sourcePathString))
 				{
-					arg = arg.Substring(sourcePathString.Length);
+					arg = original.Substring(sourcePathString.Length);
 					arg = unqualifyString(arg);
 					arg = arg.Trim();
 
@@ -151,9 +152,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 					}
 					else
 					{
-						if (!_sourcePath.EndsWith(@"\"))
+						if (!_sourcePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
 						{
-							_sourcePath += @"\";
+							_sourcePath += Path.DirectorySeparatorChar;
 						}
 
 						if (hasSourcePath)
@@ -161,7 +162,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 							int docStructIndex = _sourcePath.LastIndexOf(docStructExportString);
 							if (docStructIndex >= 0)
 							{
-								int slashIndex = _sourcePath.IndexOf("\\", docStructIndex);
+								int slashIndex = _sourcePath.IndexOf(Path.DirectorySeparatorChar, docStructIndex);
 								_docStructExport = _sourcePath.Substring(docStructIndex, slashIndex - docStructIndex);
 							}
 						}
@@ -177,7 +178,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 				}
 				else if (arg.StartsWith(additionalString))
 				{
-					arg = arg.Substring(additionalString.Length);
+					arg = original.Substring(additionalString.Length);
 					arg = unqualifyString(arg);
 					arg = arg.Trim();
 
@@ -193,7 +194,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 				else
 				{
 					_fileCount++;
-					arg = unqualifyString(arg);
+					arg = unqualifyString(original);
 					arg = arg.Trim();
 
 					if (_fileCount == 1)
@@ -222,9 +223,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 				_destinationPath = fileDirectory;
 				if (_fileCount > 1 || hasSourcePath)
 				{
-					if (!_destinationPath.EndsWith(@"\"))
+					if (!_destinationPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
 					{
-						_destinationPath += @"\";
+						_destinationPath += Path.DirectorySeparatorChar;
 					}
 				}
                 downloadfile = "";

@@ -32,6 +32,7 @@ PGPASSWORD=$DB_PASSWORD psql -q -h "$PGHOST" -p "$PGPORT" -U "$DB_USER" "$DB_NAM
 
 dotnet build "$top/Webserver.csproj" -nologo -v q "-clp:ErrorsOnly;NoSummary"
 mkdir -p "$site/temp" "$WORK_DIR"
+rm -rf "$WORK_DIR/documents" && cp -R "$top/stubs/Compass2000Server/documents" "$WORK_DIR/documents" # the seed records' files (the stand-in's container)
 WEBSERVER_WORK=$WORK_DIR setsid fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$FASTCGI_PORT \
 	</dev/null >"$RUN_DIR/fastcgi.log" 2>&1 9>&- &
 fcgi=$!

@@ -19,7 +19,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		public const string SmartLinkToolbarStyleFileWithoutExtension = "toolbar";
 		private bool workDirectorySet = false;
 		private bool mimeConfigurationSet = false;
-		private List<WebUser> _currentWebUsers = new List<WebUser>();
+		private static List<WebUser> _currentWebUsers = new List<WebUser>(); // of all application instances
 
 		[DllImport( "ole32.dll", EntryPoint = "CoFreeUnusedLibraries" )]
 		private static extern void CoFreeUnusedLibraries();
@@ -29,15 +29,15 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		}
 
 		public void AddWebUser( WebUser user ) {
-			_currentWebUsers.Add( user );
+			lock( _currentWebUsers ) _currentWebUsers.Add( user );
 		}
 
 		public void RemoveWebUser( WebUser user ) {
-			_currentWebUsers.Remove( user );
+			lock( _currentWebUsers ) _currentWebUsers.Remove( user );
 		}
 
 		public List<WebUser> GetWebUsers() {
-			return _currentWebUsers;
+			lock( _currentWebUsers ) return new List<WebUser>( _currentWebUsers );
 		}
 
 		protected void Application_Start( Object sender, EventArgs e ) {

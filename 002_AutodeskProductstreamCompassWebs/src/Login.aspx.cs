@@ -359,6 +359,7 @@ namespace Autodesk.Productstream.Compass.Webserver
             if (PWD_after_login == "1")
             {
                 webUser.WebUserApplication.MainWindow.PreChangePassword = true;
+                webUser.PasswordState = PasswordState.Null;
             }
 
             // maintain compatibility

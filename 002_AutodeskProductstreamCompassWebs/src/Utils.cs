@@ -442,7 +442,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 
 
 		public static void logoutSilent(Page webPage) {
-
+			if (webPage == null) webPage = (Page)HttpContext.Current.Handler;
 			disposeUser(webPage);
 			disposeSession(webPage.Session);
 
@@ -1290,6 +1290,8 @@ namespace Autodesk.Productstream.Compass.Webserver {
 			try {
 				if (null != o && System.Runtime.InteropServices.Marshal.IsComObject(o)) {
 					System.Runtime.InteropServices.Marshal.ReleaseComObject(o);
+				} else if (o is IDisposable) {
+					((IDisposable)o).Dispose(); // a managed server object frees what it holds
 				}
 			} catch (InvalidCastException) {
 				// never mind

@@ -139,7 +139,8 @@ namespace Compass2000Server
 		/// <summary>
 		/// Runs the item's command: "delete" deletes the focused record, "refresh" reloads the views,
 		/// "open VIEW" / "edit VIEW" open a window, "message TEXT" shows a message, and
-		/// "command NAME ARGS" hands a named command to the client; each ends in the matching callback.
+		/// "command NAME ARGS" hands a named command to the client, "upload N" asks the client for a file
+		/// and stores it as the focused record's document N; each ends in the matching callback.
 		/// </summary>
 		public void DoMenuCommandRec(RecordBuffer pFocusedRecord, CompassSelection pSelected, string MenuName, int Command)
 		{
@@ -147,6 +148,10 @@ namespace Compass2000Server
 			if (item == null)
 				throw Server.Fail("Menu command " + Command + " not found in " + MenuName);
 			string arguments = Server.Substitute(item.GetAttribute("command"), User, this, pFocusedRecord);
+			// "each" adds its text once per selected record (for the focused one when none is selected).
+			bool selected = pSelected != null && pSelected.Count > 0;
+			for (int i = 0; item.HasAttribute("each") && i < (selected ? pSelected.Count : 1); i++)
+				arguments += " " + Server.Substitute(item.GetAttribute("each"), User, this, selected ? pSelected.GetRecordAt(i) : pFocusedRecord);
 			CompassHelper helper = new CompassHelperClass();
 			string verb = helper.getnextarg(ref arguments) ?? string.Empty;
 			arguments = arguments.Trim();
@@ -181,6 +186,17 @@ namespace Compass2000Server
 					string name = helper.getnextarg(ref arguments);
 					if (ui != null)
 						ui.Command(this, pSelected, pFocusedRecord, name, arguments.Trim());
+					break;
+				case "upload":
+					string target = pFocusedRecord == null ? null : pFocusedRecord.Substitute("#(DTY:CONTAINER" + arguments + ")");
+					if (string.IsNullOrEmpty(target) || ui == null)
+						throw Server.Fail("No document " + arguments + " to upload");
+					string file = ui.FileDialog(System.IO.Path.GetDirectoryName(target), System.IO.Path.GetFileName(target), System.IO.Path.GetExtension(target), User.Substitute(item.GetAttribute("text")), 0);
+					if (!string.IsNullOrEmpty(file) && file != target)
+					{
+						System.IO.File.Copy(file, target, true);
+						ui.NotifyAction(3, Name, pFocusedRecord.RecID);
+					}
 					break;
 				default:
 					throw Server.Fail("Unknown command " + verb);

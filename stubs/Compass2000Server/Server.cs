@@ -174,11 +174,23 @@ namespace Compass2000Server
 				return Substitute(inner.Substring(1, inner.Length - 2), user, folder, record);
 			if (inner.StartsWith("=="))
 				return Condition(inner.Substring(2), user, folder, record) ? "TRUE" : "FALSE";
+			if (inner.StartsWith("DTY:CONTAINER"))
+				return Container(inner.Substring(13), user, folder, record);
 			if (parts.Length > 0 && parts[0] == "DBSPEC_ISNULL")
 				return "COALESCE(" + arg + ", '')";
 			if (parts.Length > 0 && parts[0] == "DBSPEC_DATE")
 				return "DATE '" + DateTime.ParseExact(arg, "yyyyMMdd", CultureInfo.InvariantCulture).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'";
 			return Field(inner, folder, record) ?? string.Empty;
+		}
+
+		/// <summary>
+		/// The path of the record's document n: the settings' &lt;container id="n"&gt; path, substituted by
+		/// the record, a relative one against the work folder; empty if there is no such container.
+		/// </summary>
+		static string Container(string n, CompassUserClass user, CompassFolderClass folder, RecordBuffer record)
+		{
+			string path = user == null ? null : user.Setting("container", n.Trim());
+			return path == null ? string.Empty : Path.GetFullPath(Substitute(path, user, folder, record));
 		}
 
 		/// <summary>The record's value of a field; empty for a field of the folder without a record; null if unknown.</summary>
@@ -200,10 +212,15 @@ namespace Compass2000Server
 
 		/// <summary>
 		/// A condition is a configured name or an expression; after substitution TRUE/1 and FALSE/0/empty
-		/// decide directly, anything else is asked of PostgreSQL against the record's row.
+		/// decide directly, anything else is asked of PostgreSQL against the record's row. "a &amp;&amp; b"
+		/// holds when both hold; docexist(n) when the record's document n is a file.
 		/// </summary>
 		public static bool Condition(string name, CompassUserClass user, CompassFolderClass folder, RecordBuffer record)
 		{
+			if (name.Contains("&&"))
+				return Array.TrueForAll(name.Split(new string[] { "&&" }, StringSplitOptions.None), part => Condition(part, user, folder, record));
+			if (name.Trim().StartsWith("docexist(", StringComparison.OrdinalIgnoreCase))
+				return File.Exists(Container(name.Trim().Substring(9).TrimEnd(')'), user, folder, record));
 			string expression = Substitute(user == null ? name : user.Setting("condition", name.Trim()) ?? name, user, folder, record).Trim();
 			if (expression.Length < 2 || string.Compare(expression, "TRUE", true) == 0 || string.Compare(expression, "FALSE", true) == 0)
 				return expression == "1" || string.Compare(expression, "TRUE", true) == 0;
@@ -263,10 +280,11 @@ namespace Compass2000Server
 		}
 	}
 
-	public class CompassUserClass : CompassUser
+	public class CompassUserClass : CompassUser, IDisposable
 	{
+		static int logins;
 		internal readonly XmlDocument Settings;
-		internal readonly string Connection;
+		internal string Connection;
 		internal IUserInteraction Callback;
 		readonly CompassApplicationClass application;
 		readonly Dictionary<string, string> env;
@@ -301,7 +319,15 @@ namespace Compass2000Server
 				if (pair.IndexOf('=') > 0)
 					env[pair.Substring(0, pair.IndexOf('=')).Trim()] = pair.Substring(pair.IndexOf('=') + 1);
 			env["USERID"] = name;
+			// From here on the user's statements run on connections of its own pool, which Dispose closes.
+			Connection = new NpgsqlConnectionStringBuilder(Connection) { ApplicationName = name + " #" + System.Threading.Interlocked.Increment(ref logins) }.ConnectionString;
 			return true;
+		}
+
+		/// <summary>Ends the user's session: the database connections it holds are closed.</summary>
+		public void Dispose()
+		{
+			NpgsqlConnection.ClearPool(new NpgsqlConnection(Connection));
 		}
 
 		/// <summary>Value of a named settings entry (text, condition, ...), or null.</summary>

@@ -26,10 +26,10 @@ CREATE TABLE DOCUMENTS (
 INSERT INTO DOCUMENTS (AIMKEY, TITLE, PAGES, CREATED, STATUS, FILENAME) VALUES
 	(1001, 'Assembly drawing pump housing', 3, '2015-02-11', 'released', 'pump_housing.dwg'),
 	(1002, 'Assembly instructions gearbox', 24, '2016-07-30', 'released', 'gearbox_instructions.pdf'),
-	(1003, 'Axle specification', 7, '2019-11-05', 'draft', 'axle_spec.docx'),
+	(1003, 'Axle specification', 7, '2019-11-05', 'draft', 'axle_spec.txt'),
 	(1004, 'Bearing catalogue', 120, '2014-04-18', 'released', 'bearings.pdf'),
 	(1005, 'Bill of materials conveyor', 12, '2021-01-22', 'in review', 'conveyor_bom.xlsx'),
-	(1006, 'Bolt torque table', 2, '2017-09-09', 'released', 'bolt_torque.xlsx'),
+	(1006, 'Bolt torque table', 2, '2017-09-09', 'released', 'bolt_torque.xls'),
 	(1007, 'Cable routing plan', 9, '2022-03-14', 'draft', 'cable_routing.dwg'),
 	(1008, 'Calibration report sensor A', 5, '2018-06-01', 'released', 'calibration_a.pdf'),
 	(1009, 'Change request 17', 1, '2023-05-08', 'in review', 'cr17.docx'),

@@ -686,7 +686,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 				"Serialize not implemented on ControlWindowElement");
 		}
 
-		public override void RemoveAll()
+		public new virtual void RemoveAll()
 		{
 			throw new NotImplementedException(
 				        "RemoveAll not implemented on ControlWindow");

@@ -967,7 +967,8 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			private object createDialog(ref RenderablePage currentPage, string Name, params object[] parameters)
 			{
 				// Dialog names are looked up upper-cased, so callers may pass any case.
-				Type pageType = Application.DialogComponents[Name.ToUpper()];
+				Type pageType;
+				Application.DialogComponents.TryGetValue(Name.ToUpper(), out pageType);
 				if (pageType == null)
 					throw new System.Runtime.InteropServices.COMException("Dialog" + Name + "was not loaded");
 

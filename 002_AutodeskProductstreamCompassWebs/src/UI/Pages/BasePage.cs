@@ -479,6 +479,10 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             if (nodePath == null || nodePath == string.Empty)
                 nodePath = "struct_0";
             this.WebElement = this.WebUserApplication.getNode(nodePath);
+            // The request's trace runs from here until the page unloads.
+            ITracer requestTrace = beginTrace();
+            if (requestTrace != null)
+                this.Unload += delegate { requestTrace.Dispose(); };
             // LoadPage is only hooked when the element is allowed; otherwise the 204 response has
             // already been sent.
             if (this.checkElementAllowedByModalStack())
@@ -507,9 +511,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         /// <param name="errorMessage">The error message to pass to the userr.</param>
         protected void RedirectToErrorPage(string errorMessage)
         {
-            // The message is appended without URL encoding, so characters such as & or # change
-            // the query string.
-            Server.Transfer("message.aspx?errorMessage=" + errorMessage, true);
+            // The message is URL-encoded, so characters such as & or # stay in the value.
+            Server.Transfer("message.aspx?errorMessage=" + HttpUtility.UrlEncode(errorMessage), true);
         }
 
         // The subclass calls this method to do the actual loading (to make sure that it is called after all the controls are loaded)

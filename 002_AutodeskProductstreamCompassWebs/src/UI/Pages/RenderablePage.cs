@@ -546,6 +546,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
       /// <param name="isConnected"></param>
       public void SetStatusBar(string statusText, string DBobject, string UserID, bool isConnected)
       {
+         AddStartupScript("status_bar", "top.status='" + encodeJavaScriptString(statusText) + "'");
       }
 
       /// <summary>
@@ -1144,6 +1145,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                {
                   unloadString += ";";
                }
+
+               javaScript.Add("addEventListener('unload',function(){" + unloadString + "});");
             }
          }
 

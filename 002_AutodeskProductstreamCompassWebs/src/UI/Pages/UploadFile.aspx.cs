@@ -46,6 +46,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         protected override void OnInit(EventArgs e)
         {
             InitializeComponent();
+            pageForm.Controls.Add(PlaceHolder1);
+            pageForm.Enctype = "multipart/form-data";
             base.OnInit(e);
 
             // imagePath initialization
@@ -164,7 +166,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             String backupFileName = string.Empty;
             if (File.Exists(fileName))
             {
-                backupFileName = String.Format("{0}\\{1}___{2}", Directory.GetCurrentDirectory(), sessionID, DateTime.Now.Ticks);
+                backupFileName = Path.Combine(Directory.GetCurrentDirectory(), sessionID + "___" + DateTime.Now.Ticks);
                 try
                 {
                     File.Copy(fileName, backupFileName, true);

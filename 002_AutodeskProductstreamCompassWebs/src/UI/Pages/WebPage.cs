@@ -42,7 +42,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 		{
 			// Falls back to the base tracer when no user application exists, as after a reset
 			// authentication.
-			if(WebUserApplication == null) return base.beginTrace();
+			if(WebUserApplication == null || WebElement == null) return base.beginTrace();
 			else return WebUserApplication.Tracer.BeginTrace("webpage.aspx (Structureid="+WebElement.StructureId+")", "Request", Trace);
 		}
 	}

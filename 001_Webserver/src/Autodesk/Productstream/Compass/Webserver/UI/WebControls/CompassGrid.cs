@@ -1179,6 +1179,15 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             int index = 0;
             foreach (ListElement.Field field in _listElement.Fields)
             {
+                // A field whose value names a document request and number ("DownloadDOC1",
+                // "ViewDOC1", "UploadDOC1") shows that request's icon for the record's document.
+                System.Text.RegularExpressions.Match doc = System.Text.RegularExpressions.Regex.Match(field.FieldValue, @"^#?(Download|View|Upload)DOC(\d+)$");
+                if (doc.Success)
+                {
+                    this.Columns.Add(createFileColumn(field, (int)Enum.Parse(typeof(DOCREQUEST), "DOC_" + doc.Groups[1].Value.ToUpper()), int.Parse(doc.Groups[2].Value)));
+                    index++;
+                    continue;
+                }
                 CompassColumn column = new CompassColumn(field, this._listElement);
                 this.Columns.Add(column);
                 String StrIndex = index.ToString();
@@ -1195,6 +1204,23 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
             this.Columns.Add(column2);
             this.ItemCreated += new DataGridItemEventHandler(createdItem);
+        }
+
+        /// <summary>
+        /// The icon of one document request per row, linked to the page that serves it: the upload
+        /// page, or the download page (inline for view), each opened in a new window.
+        /// </summary>
+        private DataGridColumn createFileColumn(ListElement.Field field, int docRequest, int fileNumber)
+        {
+            CompassFileColumn column = new CompassFileColumn(_listElement.Folder, fileNumber, docRequest);
+            column.HeaderText = field.Caption;
+            column.ItemStyle.Width = Unit.Pixel(field.Width);
+            column.DataTextField = column.DataNavigateUrlField = "recid";
+            column.DataTextFormatString = "<img src=\"{0}\" border=\"0\"/>";
+            column.DataNavigateUrlFormatString = (docRequest == (int)DOCREQUEST.DOC_UPLOAD ? "uploadfile.aspx?stid=" + _listElement.StructureId
+                : "download.aspx?folder=" + HttpUtility.UrlEncode(_listElement.Folder.Name) + (docRequest == (int)DOCREQUEST.DOC_VIEW ? "&view=1" : "")) + "&recid={0}&dnr=" + fileNumber;
+            column.Target = "_blank";
+            return column;
         }
 
         /// <summary>

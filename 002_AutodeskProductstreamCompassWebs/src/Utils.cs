@@ -442,7 +442,12 @@ namespace Autodesk.Productstream.Compass.Webserver {
 
 
 		public static void logoutSilent(Page webPage) {
-			if (webPage == null) webPage = (Page)HttpContext.Current.Handler;
+			if (webPage == null) {
+				// Called on a server call's worker thread: the request's page logs out when it ends.
+				Page page = (Page)HttpContext.Current.Handler;
+				page.Unload += delegate { logoutSilent(page); };
+				return;
+			}
 			disposeUser(webPage);
 			disposeSession(webPage.Session);
 

@@ -140,7 +140,9 @@ namespace Compass2000Server
 		/// Runs the item's command: "delete" deletes the focused record, "refresh" reloads the views,
 		/// "open VIEW" / "edit VIEW" open a window, "message TEXT" shows a message, and
 		/// "command NAME ARGS" hands a named command to the client, "upload N" asks the client for a file
-		/// and stores it as the focused record's document N; each ends in the matching callback.
+		/// and stores it as the focused record's document N; "ask", "input" and "choice" ask the user and
+		/// write the answer into a field, "close", "status" and "version" close the window, show a status
+		/// text and report the web server's version; each ends in the matching callback.
 		/// </summary>
 		public void DoMenuCommandRec(RecordBuffer pFocusedRecord, CompassSelection pSelected, string MenuName, int Command)
 		{
@@ -177,6 +179,7 @@ namespace Compass2000Server
 				case "edit":
 					if (ui != null)
 						ui.EditRecord(Title, arguments, pFocusedRecord, true);
+					User.Callback.NotifyAction(3, Name, pFocusedRecord.RecID);
 					break;
 				case "message":
 					if (ui != null)
@@ -198,9 +201,53 @@ namespace Compass2000Server
 						ui.NotifyAction(3, Name, pFocusedRecord.RecID);
 					}
 					break;
+				case "ask":
+					// ask FIELD=VALUE QUESTION: the first button (Yes) writes VALUE into the field.
+					string[] assignment = helper.getnextarg(ref arguments).Split(new char[] { '=' }, 2);
+					if ((int)ui.AskQuestion("Yes", "No", string.Empty, arguments.Trim(), Title) == 1)
+						Store(pFocusedRecord, assignment[0], assignment[1]);
+					break;
+				case "input":
+					// input FIELD PROMPT: the answer goes into the field; no answer (an exception) leaves it.
+					string field = helper.getnextarg(ref arguments), answer;
+					try
+					{
+						answer = ui.StringPromptX(arguments.Trim(), Title, "OK", "Cancel");
+					}
+					catch (System.Runtime.InteropServices.COMException)
+					{
+						break;
+					}
+					Store(pFocusedRecord, field, answer);
+					break;
+				case "choice":
+					// choice FIELD "A|B|.." QUESTION: the chosen item goes into the field.
+					field = helper.getnextarg(ref arguments);
+					List<string> items = new List<string>(helper.getnextarg(ref arguments).Split('|'));
+					int chosen = ui.Choice(string.Join("\n", items), Title, arguments.Trim(), items.IndexOf(Server.Format(pFocusedRecord.GetValue(field))));
+					if (chosen >= 0)
+						Store(pFocusedRecord, field, items[chosen]);
+					break;
+				case "close":
+					ui.CloseArchive(null);
+					break;
+				case "status":
+					ui.SetStatusBar(arguments, Name, User.Name, true);
+					break;
+				case "version":
+					ui.MessageBox("Web server " + ui.Substitute(this, pSelected, pFocusedRecord, "GETVERSION", string.Empty), Title, 0);
+					break;
 				default:
 					throw Server.Fail("Unknown command " + verb);
 			}
+		}
+
+		/// <summary>Writes the value into the record's field, saves it and tells the client the record changed.</summary>
+		void Store(RecordBuffer record, string field, object value)
+		{
+			record.SetValue(field, value);
+			record.Update();
+			User.Callback.NotifyAction(3, Name, record.RecID);
 		}
 
 		public IInternalConfiguration Configuration { get { throw new NotSupportedException(); } }

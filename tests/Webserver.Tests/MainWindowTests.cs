@@ -61,10 +61,11 @@ namespace Webserver.Tests
 
 		static string Row(HttpResponseMessage page, int index) { return Regex.Match(Html(page), @"__doPostBack\(&#39;(pagegrid\$ctl\d+\$postbackButton_" + index + @")&#39;,mouseAction\)").Groups[1].Value; }
 
-		static void Sql(string sql)
+		void Sql(string sql)
 		{
-			var info = new ProcessStartInfo("psql", "-h 127.0.0.1 -U compass compass -c \"" + sql + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-			info.EnvironmentVariables["PGPASSWORD"] = "compass";
+			var info = new ProcessStartInfo("psql", string.Format("-h {0} -p {1} -U {2} {3} -c \"{4}\"", site.Setting("PGHOST"),
+				site.Setting("PGPORT"), site.Setting("DB_USER"), site.Setting("DB_NAME"), sql)) { UseShellExecute = false, RedirectStandardOutput = true };
+			info.EnvironmentVariables["PGPASSWORD"] = site.Setting("DB_PASSWORD");
 			Process.Start(info).WaitForExit();
 		}
 

@@ -46,6 +46,9 @@ namespace Webserver.Tests
 
 		public void Dispose() { Run("./start.sh stop"); }
 
+		/// <summary>A value from site.conf.</summary>
+		public string Setting(string key) { return conf[key]; }
+
 		/// <summary>A browser-like client: keeps cookies, follows redirects unless told not to.</summary>
 		public HttpClient Client(bool redirect = true)
 		{

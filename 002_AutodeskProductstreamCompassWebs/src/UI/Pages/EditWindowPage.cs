@@ -1,8 +1,11 @@
 using System;
 using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
 using Autodesk.Productstream.Compass.Webserver.Application;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
+using Autodesk.Productstream.Compass.Webserver.UI.WebControls;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 {
@@ -22,7 +25,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             EditWindowElement elementWindow = new EditWindowElement(currentPage.WebElement, Buffer.Substitute(GlobalFunctions.TryGetString(View, "Title")), currentPage.WebUser.WebUserApplication, isModal, View, Buffer);
             if (isModal)
             {
-                currentPage.ModalWindowOpen(elementWindow, ref currentPage, _popupStyle);
+                Dialog.AnswerDialog.OpenModal(ref currentPage, elementWindow, _popupStyle);
             }
             else
             {
@@ -60,6 +63,64 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                 this.ReturnFromModalWindow(null, _popupStyle);
             }
             base.closeWindow(sender, e);
+        }
+        protected override void closeBrowserWindow()
+        {
+            this.WindowClose(_popupStyle);
+        }
+
+        /// <summary>
+        /// The record's fields of the edit view as a form in place of the frames: a text box, a
+        /// date input or, for list fields, an editable list filled from the text list that
+        /// EditFormat names. Save writes the posted values into the record and saves it; Close
+        /// posts closeWindow.
+        /// </summary>
+        protected override void createFramesetContent(Control control)
+        {
+            ClearUnloadJavascriptFunctionCalls();
+            this.pageFrameset.Visible = false;
+            HtmlBody body = new HtmlBody();
+            HtmlForm form = new HtmlForm();
+            Table table = new Table();
+            AddHtmlControl(body);
+            body.Controls.Add(form);
+            form.Controls.Add(table);
+            EditWindowElement record = this.EditWindowElement;
+            System.Collections.Generic.IList<Configuration.WebViews.ListView.Field> fields = new Configuration.WebViews.ListView(record.RootViewElement.View, WebUser).Fields;
+            WebControl[] inputs = new WebControl[fields.Count];
+            for (int i = 0; i < fields.Count; i++)
+            {
+                Compass2000Server.FieldTypeEnum type = record.GetFieldType(record.GetFieldNo(fields[i].FieldValue));
+                bool isList = fields[i].EditProperty == EditProperties.EdtProp_List || fields[i].EditProperty == EditProperties.EdtProp_Alpha;
+                inputs[i] = isList ? (WebControl)new EditableDropDownList() : type == Compass2000Server.FieldTypeEnum.adDBDate || type == Compass2000Server.FieldTypeEnum.adDate
+                    || type == Compass2000Server.FieldTypeEnum.adDBTimeStamp ? new CalendarInput(WebUser.Culture) : new TextBox();
+                inputs[i].ID = fields[i].FieldValue.TrimStart('#');
+                TableRow row = new TableRow();
+                row.Cells.Add(new TableCell());
+                row.Cells.Add(new TableCell());
+                row.Cells[0].Text = fields[i].Caption;
+                row.Cells[1].Controls.Add(inputs[i]);
+                table.Rows.Add(row);
+            }
+            if (Request.Form["save"] != null)
+            {
+                foreach (WebControl input in inputs)
+                {
+                    string value = Request.Form[(input is EditableDropDownList ? input.Controls[0] : input).UniqueID];
+                    record.UpdateField(record, input.ID, string.IsNullOrEmpty(value) ? null : input is CalendarInput ? (object)Utils.convertToDateTime(value, WebUser.Culture) : value);
+                }
+                record.Update();
+            }
+            for (int i = 0; i < fields.Count; i++)
+            {
+                object value = record.GetValue(inputs[i].ID);
+                string text = value is DateTime ? Utils.convertToString((DateTime)value, WebUser.Culture) : Convert.ToString(value);
+                if (inputs[i] is EditableDropDownList)
+                    GlobalFunctions.fillEditableListControl(((EditableDropDownList)inputs[i]).List, record, fields[i].EditFormat, text);
+                else
+                    ((TextBox)inputs[i]).Text = text;
+            }
+            form.Controls.Add(new LiteralControl("<button type=\"submit\" name=\"save\" value=\"1\">Save</button> <button type=\"submit\" name=\"closeWindow\" value=\"true\">Close</button>"));
         }
         #region sendDataOnClose Stuff
         private bool _sendDataOnClose = true;

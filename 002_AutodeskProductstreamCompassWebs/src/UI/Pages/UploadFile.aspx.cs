@@ -363,7 +363,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             //////////////////////
             HttpResponse response = ((System.Web.UI.WebControls.Button)sender).Page.Response;
             response.ClearContent();
-            response.Write("<html><head/><body onLoad=\"opener.document.URL=opener.document.URL;self.close();\"/></html>");
+            response.Write("<html><head/><body onLoad=\"opener.location.href=opener.location.href;self.close();\"/></html>");
         }
     }
 }

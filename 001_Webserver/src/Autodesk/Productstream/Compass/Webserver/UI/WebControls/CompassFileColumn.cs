@@ -40,6 +40,14 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
 		}
 
+		/// <summary>
+		/// Mono's HyperLinkColumn gives the selected row's cell no link; it gets one like any row.
+		/// </summary>
+		public override void InitializeCell(TableCell cell, int columnIndex, ListItemType itemType)
+		{
+			base.InitializeCell(cell, columnIndex, itemType == ListItemType.SelectedItem ? ListItemType.Item : itemType);
+		}
+
 		protected override string FormatDataTextValue(object dataTextValue) 
 		{
 			int recordid = -1;

@@ -1207,8 +1207,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
         }
 
         /// <summary>
-        /// The icon of one document request per row, linked to the page that serves it: the upload
-        /// page, or the download page (inline for view), each opened in a new window.
+        /// The icon of one document request per row, linked to the page that serves it in a new
+        /// window: the download page (inline for view), or the upload page, opened by script so that
+        /// it has the list as the opener it reloads when it closes.
         /// </summary>
         private DataGridColumn createFileColumn(ListElement.Field field, int docRequest, int fileNumber)
         {
@@ -1217,9 +1218,14 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             column.ItemStyle.Width = Unit.Pixel(field.Width);
             column.DataTextField = column.DataNavigateUrlField = "recid";
             column.DataTextFormatString = "<img src=\"{0}\" border=\"0\"/>";
-            column.DataNavigateUrlFormatString = (docRequest == (int)DOCREQUEST.DOC_UPLOAD ? "uploadfile.aspx?stid=" + _listElement.StructureId
-                : "download.aspx?folder=" + HttpUtility.UrlEncode(_listElement.Folder.Name) + (docRequest == (int)DOCREQUEST.DOC_VIEW ? "&view=1" : "")) + "&recid={0}&dnr=" + fileNumber;
-            column.Target = "_blank";
+            string query = "&recid={0}&dnr=" + fileNumber;
+            if (docRequest == (int)DOCREQUEST.DOC_UPLOAD)
+                column.DataNavigateUrlFormatString = "javascript:void(window.open('uploadfile.aspx?stid=" + _listElement.StructureId + query + "','_blank','width=500,height=300'))";
+            else
+            {
+                column.DataNavigateUrlFormatString = "download.aspx?folder=" + HttpUtility.UrlEncode(_listElement.Folder.Name) + (docRequest == (int)DOCREQUEST.DOC_VIEW ? "&view=1" : "") + query;
+                column.Target = "_blank";
+            }
             return column;
         }
 
@@ -1968,7 +1974,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
             // Blocks text selection on the page except inside input elements, so shift- and
             // control-clicks on rows do not highlight text.
-            string turnedOffSelectionJavascript = "function document.onselectstart() {"
+            string turnedOffSelectionJavascript = "document.onselectstart = function() {"
                 + "srcEle = window.event.srcElement;"
                 + "  if (srcEle != null && srcEle.tagName != 'INPUT') window.event.returnValue = false; }";
 

@@ -1,6 +1,6 @@
 // Script of date inputs (CalendarInput) and of the calendar popup (CalendarPage).
 function openCalendar(clientId, value) {
-	window.open('calendar.aspx?id=' + encodeURIComponent(clientId) + '&date=' + encodeURIComponent(value),
+	window.open('calendar.aspx?id=' + encodeURIComponent(clientId) + '&date=' + encodeURIComponent(value) + '&stid=' + structureName,
 		'calendar', 'width=260,height=240');
 }
 

@@ -24,27 +24,12 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Dialog
 		/// Opens the window modally and returns its answer; while the call waits, the window is on
 		/// the modal stack, so requests to other windows are refused.
 		/// </summary>
-		public static object OpenModal(ref RenderablePage page, WindowElement window, string style)
-		{
-			Stack<WebElement> stack = page.WebUserApplication.ModalWebElements;
-			stack.Push(window);
-			try
-			{
-				return page.ModalWindowOpen(window, ref page, style);
-			}
-			finally
-			{
-				if (stack.Count > 0 && stack.Peek() == window)
-					stack.Pop();
-			}
-		}
-
 		protected static object open(ref RenderablePage page, string pageName, string title, params object[] values)
 		{
 			DialogPageElement element = new DialogPageElement(page.WebElement, page.WebUserApplication, title, pageName, values);
 			try
 			{
-				return OpenModal(ref page, element, "layer");
+				return page.ModalWindowOpen(element, ref page, "layer");
 			}
 			finally
 			{

@@ -63,7 +63,11 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         }
         protected virtual void closeBrowserWindow()
         {
-            this.WindowClose(_popupStyle);
+            // A modal window also resumes the server call that waits for it.
+            if (windowElement.IsModal)
+                this.ReturnFromModalWindow(null, _popupStyle);
+            else
+                this.WindowClose(_popupStyle);
         }
         #endregion
 

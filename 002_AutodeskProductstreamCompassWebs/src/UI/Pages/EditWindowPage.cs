@@ -25,7 +25,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             EditWindowElement elementWindow = new EditWindowElement(currentPage.WebElement, Buffer.Substitute(GlobalFunctions.TryGetString(View, "Title")), currentPage.WebUser.WebUserApplication, isModal, View, Buffer);
             if (isModal)
             {
-                Dialog.AnswerDialog.OpenModal(ref currentPage, elementWindow, _popupStyle);
+                currentPage.ModalWindowOpen(elementWindow, ref currentPage, _popupStyle);
             }
             else
             {

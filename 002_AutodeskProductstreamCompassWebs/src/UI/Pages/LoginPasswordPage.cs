@@ -32,6 +32,13 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages {
             webUser.WebUserApplication.MainWindow.RefreshNeeded = true;
 		}
         /// <summary>
+        /// The window's frame script, so the main window can be found and reloaded after the change.
+        /// </summary>
+        public override string BaseFrameScriptFile
+        {
+            get { return "windowframes.js"; }
+        }
+        /// <summary>
         /// Only the main window is refreshed from this page; every other element is skipped.
         /// </summary>
         protected override void RenderRefresh(WebElement element) {

@@ -1058,10 +1058,13 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
          WebUserApplication application = WebUser.WebUserApplication;
 
          // This blocks the calling thread until ReturnFromModalWindow resumes it, then hands back
-         // the page and answer from that later request.
+         // the page and answer from that later request. While it is open the window is the top of
+         // the modal stack, so requests for other windows are refused.
+         application.ModalWebElements.Push(windowElement);
          registerWindowOpen(windowElement, true, popupStyle);
 
          application.WaitForModalResume();
+         application.ModalWebElements.Pop();
 
          currentPage = application.LastThreadPage;
 

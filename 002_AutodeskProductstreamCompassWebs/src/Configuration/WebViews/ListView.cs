@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Threading;
 using System.Web.UI.WebControls;
 using Autodesk.Productstream.Compass.Webserver.Application;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;

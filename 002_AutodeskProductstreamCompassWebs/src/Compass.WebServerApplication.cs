@@ -168,7 +168,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		}
 
 		protected void Application_End( Object sender, EventArgs e ) {
-			disposeCompassApplication();
+			// No session exists here (HttpApplication.Session throws); each session's application went in Session_End.
 			GC.Collect();
 
 			// Trying to delete the temp dirs

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Configuration;
 using System.IO;
 using System.Collections.Generic;
+using System.Web.SessionState;
 
 namespace Autodesk.Productstream.Compass.Webserver {
 	/// <summary>
@@ -20,6 +21,10 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		private bool workDirectorySet = false;
 		private bool mimeConfigurationSet = false;
 		private static List<WebUser> _currentWebUsers = new List<WebUser>(); // of all application instances
+		// Mono's InProc store never raises Session_End when a session times out: the sessions in use,
+		// with their last request, are ended here through the runtime once idle for their timeout.
+		private static Dictionary<string, KeyValuePair<IHttpSessionState, DateTime>> _sessionsInUse = new Dictionary<string, KeyValuePair<IHttpSessionState, DateTime>>();
+		private static System.Threading.Timer _sessionTimeouts;
 
 		[DllImport( "ole32.dll", EntryPoint = "CoFreeUnusedLibraries" )]
 		private static extern void CoFreeUnusedLibraries();
@@ -62,6 +67,29 @@ namespace Autodesk.Productstream.Compass.Webserver {
 				}
 				this.Application["mail.administrator"] = ConfigurationManager.AppSettings["mail.administrator"];
 				this.Application["mail.webmaster"] = ConfigurationManager.AppSettings["mail.webmaster"];
+			}
+			_sessionTimeouts = new System.Threading.Timer( endTimedOutSessions, null, 15000, 15000 );
+		}
+
+		protected void Application_PostAcquireRequestState( Object sender, EventArgs e ) {
+			IHttpSessionState session = SessionStateUtility.GetHttpSessionStateFromContext( Context );
+			if( session != null ) {
+				lock( _sessionsInUse ) _sessionsInUse[session.SessionID] = new KeyValuePair<IHttpSessionState, DateTime>( session, DateTime.Now );
+			}
+		}
+
+		private static void endTimedOutSessions( object state ) {
+			List<IHttpSessionState> timedOut = new List<IHttpSessionState>();
+			lock( _sessionsInUse ) {
+				foreach( KeyValuePair<IHttpSessionState, DateTime> use in new List<KeyValuePair<IHttpSessionState, DateTime>>( _sessionsInUse.Values ) ) {
+					if( use.Value.AddMinutes( use.Key.Timeout ) < DateTime.Now ) {
+						_sessionsInUse.Remove( use.Key.SessionID );
+						timedOut.Add( use.Key );
+					}
+				}
+			}
+			foreach( IHttpSessionState session in timedOut ) {
+				SessionStateUtility.RaiseSessionEnd( session, null, EventArgs.Empty );
 			}
 		}
 
@@ -143,6 +171,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		}
 
 		protected void Session_End( Object sender, EventArgs e ) {
+			lock( _sessionsInUse ) _sessionsInUse.Remove( Session.SessionID );
 			WebUser user = WebUser.Find( Session );
 			if( user != null ) {
 				// The user is removed from the session before disposal so later cleanup cannot

@@ -49,10 +49,10 @@ namespace Webserver.Tests
 			return Encoding.GetEncoding(28591).GetString(all, (int)from, all.Length - (int)from).Replace("\0", "");
 		}
 
-		/// <summary>The database connections that the stand-in's users hold (application name "user #n").</summary>
+		/// <summary>The database connections that the stand-in's users hold (application name "user #n", with the backend's pid).</summary>
 		string[] Connections()
 		{
-			return Sh(string.Format("PGPASSWORD='{0}' psql -h {1} -p {2} -U {3} -d {4} -tAc \"SELECT application_name FROM pg_stat_activity WHERE application_name LIKE 'user #%'\"",
+			return Sh(string.Format("PGPASSWORD='{0}' psql -h {1} -p {2} -U {3} -d {4} -tAc \"SELECT application_name || ' ' || pid FROM pg_stat_activity WHERE application_name LIKE 'user #%'\"",
 				site.Setting("DB_PASSWORD"), site.Setting("PGHOST"), site.Setting("PGPORT"), site.Setting("DB_USER"), site.Setting("DB_NAME"))).Split('\n');
 		}
 
@@ -82,38 +82,45 @@ namespace Webserver.Tests
 			Assert.Contains("user: \nSystem.FormatException", Added(serverLog, s0));
 		}
 
-		[Fact]
-		public void SessionEndRemovesTheTempFolderAndClosesTheConnection()
+		/// <summary>Logs in and downloads a document, which makes the session's folder in <paramref name="workDir"/>; returns it and the user's new connection.</summary>
+		string[] LoginAndDownload(HttpClient c, string workDir)
 		{
-			string[] folders = Directory.GetDirectories(site.WorkDir), connections = Connections();
-			var c = site.Client();
+			string[] folders = Directory.GetDirectories(workDir), connections = Connections();
 			Login(c, "user", "user");
 			Get(c, "webpages/webpage.aspx");
 			Get(c, "webpages/list.aspx?stid=struct_0_1");
 			string menu = Html(Get(c, "webpages/contextmenu.aspx?stid=struct_0_1&special=&recid=6&x=5&y=5"));
-			Get(c, "webpages/" + WebUtility.HtmlDecode(Regex.Match(menu, @"href=""([^""]*)""[^>]*>" + Text("TxMNU3001") + "</a>").Groups[1].Value)); // a download makes the session's folder
-			string folder = Directory.GetDirectories(site.WorkDir).Except(folders).Single(), connection = Connections().Except(connections).Single();
+			Get(c, "webpages/" + WebUtility.HtmlDecode(Regex.Match(menu, @"href=""([^""]*)""[^>]*>" + Text("TxMNU3001") + "</a>").Groups[1].Value));
+			return new[] { Directory.GetDirectories(workDir).Except(folders).Single(), Connections().Except(connections).Single() };
+		}
+
+		[Fact]
+		public void SessionEndRemovesTheTempFolderAndClosesTheConnection()
+		{
+			var c = site.Client();
+			string[] folderAndConnection = LoginAndDownload(c, site.WorkDir);
 			Get(c, "Login.aspx"); // the login page abandons a logged-in user's session
-			Assert.False(Directory.Exists(folder));
-			Assert.DoesNotContain(connection, Connections());
+			Assert.False(Directory.Exists(folderAndConnection[0]));
+			Assert.DoesNotContain(folderAndConnection[1], Connections());
 		}
 
 		/// <summary>
-		/// A second copy of the site on the next ports, with trace.default false and tracing on in its web.config
-		/// (the shipped one keeps its defaults): a page request writes its Begin/End lines to trace.txt.
+		/// Starts a second copy of the site on the next ports, with trace.default false, tracing on and a one-minute
+		/// session timeout in its web.config (the shipped one keeps its defaults), runs <paramref name="test"/> with a
+		/// client for it and the copy's work folder, and stops it.
 		/// </summary>
-		[Fact]
-		public void WithTraceDefaultFalseAndTracingOnARequestWritesTraceTxt()
+		void WithSecondSite(Action<HttpClient, string> test)
 		{
 			string run = site.Setting("RUN_DIR"), alt = run + "-alt";
 			string http = site.Setting("HTTP_PORT"), fcgi = site.Setting("FASTCGI_PORT"), altHttp = (int.Parse(http) + 1).ToString(), altFcgi = (int.Parse(fcgi) + 1).ToString();
 			string stop = "for f in " + alt + "/run/nginx.pid " + alt + "/run/fastcgi.pid; do [ -f $f ] || continue; p=$(cat $f); kill $p; "
 				+ "for i in $(seq 50); do kill -0 $p 2>/dev/null || break; sleep 0.2; done; kill -9 $p 2>/dev/null; done";
-			Sh(stop + "; rm -rf " + alt + " && mkdir -p " + alt + "/run && cp -a " + site.SiteDir + " " + alt + "/site");
+			Sh(stop + "; rm -rf " + alt + " && mkdir -p " + alt + "/run " + alt + "/work && cp -a " + site.SiteDir + " " + alt + "/site && cp -R " + site.WorkDir + "/documents " + alt + "/work/");
 			XmlDocument config = site.Xml("web.config");
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='trace.default']")).SetAttribute("value", "false");
 			var path = (XmlElement)config.SelectSingleNode("//appSettings/add[@key='program.path']");
 			path.SetAttribute("value", Path.GetFullPath(Path.Combine(site.SiteDir, path.GetAttribute("value"))));
+			((XmlElement)config.SelectSingleNode("//sessionState")).SetAttribute("timeout", "1");
 			XmlElement trace = config.CreateElement("trace");
 			trace.SetAttribute("enabled", "true");
 			trace.SetAttribute("pageOutput", "false");
@@ -130,16 +137,40 @@ namespace Webserver.Tests
 				var started = Stopwatch.StartNew();
 				while (started.Elapsed.TotalSeconds < 150 && Sh("curl -s -m 60 -o /dev/null -w '%{http_code}' " + c.BaseAddress + "Login.aspx") != "200")
 					Thread.Sleep(1000);
-				Login(c, "user", "user");
-				Get(c, "webpages/webpage.aspx?stid=struct_0");
-				string lines = File.ReadAllText(alt + "/work/trace.txt");
-				Assert.Contains("Category: webpage.aspx (Structureid=struct_0) Message: Begin Request", lines);
-				Assert.Contains("Category: webpage.aspx (Structureid=struct_0) Message: End   Request", lines);
+				test(c, alt + "/work");
 			}
 			finally
 			{
 				Sh(stop);
 			}
+		}
+
+		[Fact]
+		public void SessionTimeoutRemovesTheTempFolderAndClosesTheConnection()
+		{
+			WithSecondSite((c, work) =>
+			{
+				string[] folderAndConnection = LoginAndDownload(c, work);
+				var idle = Stopwatch.StartNew();
+				while (idle.Elapsed.TotalSeconds < 150 && (Directory.Exists(folderAndConnection[0]) || Connections().Contains(folderAndConnection[1])))
+					Thread.Sleep(2000);
+				Assert.False(Directory.Exists(folderAndConnection[0]));
+				Assert.DoesNotContain(folderAndConnection[1], Connections());
+				Assert.InRange(idle.Elapsed.TotalSeconds, 40, 150); // ended by its one-minute timeout
+			});
+		}
+
+		[Fact]
+		public void WithTraceDefaultFalseAndTracingOnARequestWritesTraceTxt()
+		{
+			WithSecondSite((c, work) =>
+			{
+				Login(c, "user", "user");
+				Get(c, "webpages/webpage.aspx?stid=struct_0");
+				string lines = File.ReadAllText(work + "/trace.txt");
+				Assert.Contains("Category: webpage.aspx (Structureid=struct_0) Message: Begin Request", lines);
+				Assert.Contains("Category: webpage.aspx (Structureid=struct_0) Message: End   Request", lines);
+			});
 		}
 
 		[Fact]

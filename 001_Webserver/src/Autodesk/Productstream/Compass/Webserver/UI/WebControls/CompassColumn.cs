@@ -11,7 +11,6 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 	{
 		private ListElement.Field _field;
 		private TextBox _criteriaControl = new TextBox();
-		private bool _isDefaultStartsWith;
 
 		public CompassColumn(ListElement.Field field, ListElement listElement)
 		{
@@ -46,9 +45,12 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 			set { _field.IsStartsWith = value; }
 		}
 
+		/// <summary>
+		/// The grid applies its default through its contains/starts-with list; the column keeps no copy.
+		/// </summary>
 		public bool IsDefaultStartsWith
 		{
-			set { _isDefaultStartsWith = value; }
+			set { }
 		}
 
 		public WebControl CriteriaControl

@@ -125,3 +125,15 @@ function openContextMenu(event, structureName, special, recid) {
 function hideContextMenu() {
 	document.getElementById('contextMenuPanel').style.visibility = 'hidden';
 }
+
+// F5 in any frame of a window of frames (a control window) refreshes the window's views through the
+// server instead of reloading the page: the window page, without the close post of its unload, loads
+// controlwindow.aspx with key=F5. Other windows (edit window, dialogs) keep the browser's F5.
+document.addEventListener('keydown', function (e) {
+	var w = e.keyCode == 116 ? getWindow() : null;
+	if (w && w.document.body.tagName == 'FRAMESET') {
+		e.preventDefault();
+		w.controlClicked = true;
+		w.location.href = new URL('controlwindow.aspx?stid=' + encodeURIComponent(w.structureName) + '&key=F5', w.location.href).href;
+	}
+}, true);

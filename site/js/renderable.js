@@ -1,5 +1,14 @@
 // Functions the script of every RenderablePage calls (RenderablePage.cs, WebElement.getJavaScriptFrame).
 
+// RenderablePage.Render shows the main window's loading layer before a page that loads frames and
+// hides it with a script after the page, which the browser does not run after a frameset: hide it
+// when this page and its frames have loaded.
+addLoadEvent(function () {
+	try {
+		top.mainframe.document.getElementById('semiTransparentLoadingDiv').style.display = 'none';
+	} catch (e) {}
+});
+
 // The top window of the main browser window (popups reach it through their opener).
 function mainTop() {
 	var t = top;

@@ -74,9 +74,15 @@ namespace Compass2000Server
 		public CompassSelection CreateSelection() { return new CompassSelectionClass(this); }
 		public RecordBuffer CreateBuffer() { return new RecordBufferClass(this); }
 
+		readonly Dictionary<int, RecordBufferClass> records = new Dictionary<int, RecordBufferClass>();
+
+		/// <summary>The folder keeps one buffer per record, so the same record is the same object; it is read again on each call.</summary>
 		public RecordBuffer GetRecordAtRecId(int RecID)
 		{
-			RecordBufferClass record = new RecordBufferClass(this);
+			RecordBufferClass record;
+			lock (records)
+				if (!records.TryGetValue(RecID, out record))
+					records[RecID] = record = new RecordBufferClass(this);
 			record.Read(RecID);
 			return record;
 		}

@@ -177,6 +177,15 @@ namespace Webserver.Tests
 			var list = Get(c, List);
 			list = Event(c, list, Row(list, 2));
 			Assert.Equal(new[] { "1003" }, marked(list));
+			// The next login focuses 1003 again; after a plain click elsewhere, a Ctrl-click adds it.
+			c = LoggedIn();
+			list = Get(c, List);
+			list = Event(c, list, Row(list, 4));
+			Assert.Equal(new[] { "1005" }, marked(list));
+			list = Event(c, list, Row(list, 2), "controlclick");
+			Assert.Equal(new[] { "1003", "1005" }, marked(list));
+			list = Event(c, list, Row(list, 2));
+			Assert.Equal(new[] { "1003" }, marked(list));
 			list = Event(c, list, Row(list, 4), "controlclick");
 			Assert.Equal(new[] { "1003", "1005" }, marked(list));
 			list = Event(c, list, Row(list, 4), "controlclick");

@@ -147,8 +147,8 @@ namespace Compass2000Server
 		/// "open VIEW" / "edit VIEW" open a window, "message TEXT" shows a message, and
 		/// "command NAME ARGS" hands a named command to the client, "upload N" asks the client for a file
 		/// and stores it as the focused record's document N; "ask", "input" and "choice" ask the user and
-		/// write the answer into a field, "close", "status" and "version" close the window, show a status
-		/// text and report the web server's version; each ends in the matching callback.
+		/// write the answer into a field, "close" and "version" close the window and report the web
+		/// server's version; each ends in the matching callback.
 		/// </summary>
 		public void DoMenuCommandRec(RecordBuffer pFocusedRecord, CompassSelection pSelected, string MenuName, int Command)
 		{
@@ -236,9 +236,6 @@ namespace Compass2000Server
 					break;
 				case "close":
 					ui.CloseArchive(null);
-					break;
-				case "status":
-					ui.SetStatusBar(arguments, Name, User.Name, true);
 					break;
 				case "version":
 					ui.MessageBox("Web server " + ui.Substitute(this, pSelected, pFocusedRecord, "GETVERSION", string.Empty), Title, 0);

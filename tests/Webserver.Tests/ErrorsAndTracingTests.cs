@@ -61,8 +61,8 @@ namespace Webserver.Tests
 		{
 			var c = site.Client();
 			Login(c, "user", "user");
-			string html = Html(Get(c, "webpages/message.aspx?errorMessage=" + Uri.EscapeDataString("#TxGUIW201")));
-			Assert.Contains(">" + Text("TxGUIW201") + "<", html);
+			string html = Html(Get(c, "webpages/message.aspx?errorMessage=" + Uri.EscapeDataString("File <a.txt> was not saved")));
+			Assert.Contains(">File &lt;a.txt&gt; was not saved<", html);
 			Assert.Contains(">" + Text("TxGUIW113") + "<", html);
 			Assert.Contains("href=\"../logout.aspx\"", html);
 		}

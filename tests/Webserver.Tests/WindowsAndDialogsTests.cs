@@ -268,12 +268,5 @@ namespace Webserver.Tests
 				System.Threading.Thread.Sleep(100);
 			Assert.EndsWith("Login.aspx", Get(c, "webpages/webpage.aspx").RequestMessage.RequestUri.AbsolutePath);
 		}
-
-		[Fact]
-		public void StatusBarCommandShowsItsText()
-		{
-			var c = Main();
-			Assert.Contains("top.status='1002 " + Sql("SELECT TITLE FROM DOCUMENTS WHERE RECID = 2") + "'", Run(c, 2, "Show in status bar"));
-		}
 	}
 }

@@ -222,18 +222,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         /// <param name="commandId">The id of the context menu</param>
         public virtual void ExecuteContextMenu(RenderablePage callingPage, int commandId)
         {
-            // The menu is the one GetContextMenuName gives for the record the menu was opened on;
-            // the command runs on a worker thread so the server may open windows and dialogs.
-            int recordId;
-            if (!int.TryParse(callingPage.Request.Params[Request.RequestDefines.RecordId], out recordId))
-                recordId = -1;
-            string menuName = GetContextMenuName(recordId);
-            IWebRecord record = recordId < 0 ? null : GetRecordFromId(recordId);
-            InteropCaller caller = new InteropCaller(Application);
-            if (record == null)
-                caller.Execute(this, new Action<IWebViewBase, string, int>(Folder.DoMenuCommand), this, menuName, commandId);
-            else
-                caller.Execute(this, new Action<IWebRecord, IWebSelection, string, int>(Folder.DoMenuCommandRec), record, get_Selected(this), menuName, commandId);
+            //do nothing for now, menu calling methods are executed client side
         }
 
         public virtual IWebRecord GetRecordFromId(int id)

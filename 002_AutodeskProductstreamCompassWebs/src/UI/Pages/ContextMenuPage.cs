@@ -11,8 +11,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 	/// <summary>
 	/// The context menu that openContextMenu loads into a view's contextMenuFrame: the menu of
 	/// the record (recid), of the view (recid -1) or of a special key, at the clicked position.
-	/// Choosing an item runs it through the view's ExecuteContextMenu, hides the menu and
-	/// reloads the frames that changed, the view's own frame (this page's parent) included.
+	/// Choosing an item runs the server's menu command (the items of a special menu go to the view's
+	/// ExecuteContextMenu), hides the menu and reloads the frames that changed, the view's own frame
+	/// (this page's parent) included.
 	/// </summary>
 	public class ContextMenuPage : BodyPage
 	{
@@ -28,7 +29,20 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 			if (int.TryParse(Request.QueryString["cmd"], out command))
 			{
 				AddStartupScript("hide_menu", "parent.hideContextMenu();");
-				view.ExecuteContextMenu(this, command);
+				if (special.Length > 0)
+				{
+					view.ExecuteContextMenu(this, command);
+					return;
+				}
+				// An item of the record's or the view's menu runs on a worker thread, so the server
+				// may open windows and dialogs.
+				string itemMenu = view.GetContextMenuName(recordId);
+				IWebRecord itemRecord = recordId < 0 ? null : view.GetRecordFromId(recordId);
+				InteropCaller caller = new InteropCaller(view.Application);
+				if (itemRecord == null)
+					caller.Execute(view, new Action<IWebViewBase, string, int>(view.Folder.DoMenuCommand), view, itemMenu, command);
+				else
+					caller.Execute(view, new Action<IWebRecord, IWebSelection, string, int>(view.Folder.DoMenuCommandRec), itemRecord, view.get_Selected(view), itemMenu, command);
 				return;
 			}
 

@@ -41,6 +41,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         protected override void createHeadContent(Control control)
         {
             this.RegisterJavaScriptFile("editwindow_scripts", "editwindow.js");
+            AddStyleSheet("dialog.css");
             base.createHeadContent(control);
         }
 

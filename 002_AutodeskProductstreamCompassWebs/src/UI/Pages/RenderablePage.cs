@@ -546,7 +546,6 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
       /// <param name="isConnected"></param>
       public void SetStatusBar(string statusText, string DBobject, string UserID, bool isConnected)
       {
-         AddStartupScript("status_bar", "top.status='" + encodeJavaScriptString(statusText) + "'");
       }
 
       /// <summary>

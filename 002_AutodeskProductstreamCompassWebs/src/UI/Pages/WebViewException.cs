@@ -110,7 +110,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages {
 		/// </summary>
 		private void PreRenderPage(object sender, System.EventArgs e) { 
 			label.Text=GlobalFunctions.getText("#TxGUIW113",WebUser,false);
-			message.Text=Server.HtmlEncode(GlobalFunctions.getText(Request.QueryString["errorMessage"],WebUser,false));
+			message.Text=Server.HtmlEncode(Request.QueryString["errorMessage"]);
 		}
 
 	}

@@ -17,6 +17,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		public MimeConfiguration( string filePath ): base( filePath ) {
 			fileWatcher.Changed += new FileSystemEventHandler( configFileChanged );
 			fileWatcher.Deleted += new FileSystemEventHandler( configFileDeleted );
+			fileWatcher.Renamed += new RenamedEventHandler( configFileRenamed );
 		}
 
 		private void resetMappings() {
@@ -31,34 +32,41 @@ namespace Autodesk.Productstream.Compass.Webserver {
 			resetMappings();
 		}
 
+		private void configFileRenamed( object sender, RenamedEventArgs e ) {
+			resetMappings();
+		}
+
 		public string getMimeType( string extension ) {
 			string result = string.Empty;
 
 			// Lookups are case-insensitive: extensions are lowercased before both the cache and
 			// the XML query.
 			extension = extension.ToLower();
-			result = _mappings[extension];
-			if( result == null || result.Length == 0 ) {
-				_foundInCache = 0;
-				if( ConfigurationDocument != null ) {
-					// The extension is used as an element name anywhere in the document, so the
-					// config must have one element per extension with a mimetype attribute.
-					System.Xml.XmlNode node = ConfigurationDocument.SelectSingleNode( "//" + extension );
-					if( node != null ) {
-						System.Xml.XmlAttribute attr = node.Attributes["mimetype"];
-						if( attr != null ) {
-							_mappings[extension] = result = attr.Value;
+			// One lookup at a time: the mappings and the document are shared by all requests.
+			lock( this ) {
+				result = _mappings[extension];
+				if( result == null || result.Length == 0 ) {
+					_foundInCache = 0;
+					if( ConfigurationDocument != null ) {
+						// The extension is used as an element name anywhere in the document, so the
+						// config must have one element per extension with a mimetype attribute.
+						System.Xml.XmlNode node = ConfigurationDocument.SelectSingleNode( "//" + extension );
+						if( node != null ) {
+							System.Xml.XmlAttribute attr = node.Attributes["mimetype"];
+							if( attr != null ) {
+								_mappings[extension] = result = attr.Value;
+							}
 						}
 					}
 				}
-			}
-			else if( _foundInCache <= 50 ) {
-				// After 50 consecutive hits the parsed document is released; later misses rely on
-				// the base class to supply it again.
-				if( _foundInCache == 50 ) {
-					ConfigurationDocument = null;
+				else if( _foundInCache <= 50 ) {
+					// After 50 consecutive hits the parsed document is released; later misses rely on
+					// the base class to supply it again.
+					if( _foundInCache == 50 ) {
+						ConfigurationDocument = null;
+					}
+					_foundInCache++;
 				}
-				_foundInCache++;
 			}
 			return result;
 		}

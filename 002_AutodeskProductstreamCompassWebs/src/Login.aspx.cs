@@ -152,8 +152,8 @@ namespace Autodesk.Productstream.Compass.Webserver
 
                 descriptionAttribute = node.Attributes["description"];
 
-                //for the list elements use the description attribute as text 
-                ListItem listItem = null;
+                //for the list elements use the description attribute as text, or else the name
+                ListItem listItem = new ListItem(node.Name, new_url);
                     
                 if (descriptionAttribute != null)
                     {

@@ -146,21 +146,23 @@ namespace Autodesk.Productstream.Compass.Webserver {
 
 
 		public static int GetTextWidth(string str) {
-			Bitmap objBitmap = new Bitmap(1, 1);
-			System.Drawing.Graphics objGraphics = System.Drawing.Graphics.FromImage(objBitmap);
-			Font objFont = new Font("Tahoma", 8, FontStyle.Bold, GraphicsUnit.Point);
-			SizeF stringSize = new SizeF();
-			stringSize = objGraphics.MeasureString(str, objFont);
-			return (int)stringSize.Width;
+			using (Bitmap objBitmap = new Bitmap(1, 1))
+			using (System.Drawing.Graphics objGraphics = System.Drawing.Graphics.FromImage(objBitmap))
+			using (Font objFont = new Font("Tahoma", 8, FontStyle.Bold, GraphicsUnit.Point)) {
+				SizeF stringSize = new SizeF();
+				stringSize = objGraphics.MeasureString(str, objFont);
+				return (int)stringSize.Width;
+			}
 		}
 
 
 		public static int GetTextWidth(string str, Font font) {
-			Bitmap bmp = new Bitmap(1, 1);
-			System.Drawing.Graphics gph = System.Drawing.Graphics.FromImage(bmp);
-			SizeF strSize = new SizeF();
-			strSize = gph.MeasureString(str, font);
-			return (int)strSize.Width;
+			using (Bitmap bmp = new Bitmap(1, 1))
+			using (System.Drawing.Graphics gph = System.Drawing.Graphics.FromImage(bmp)) {
+				SizeF strSize = new SizeF();
+				strSize = gph.MeasureString(str, font);
+				return (int)strSize.Width;
+			}
 		}
 
 
@@ -222,9 +224,8 @@ namespace Autodesk.Productstream.Compass.Webserver {
 			string backupFilePath = Path.Combine( backupDirectory, Path.GetFileName(sourceFilePath) + ".bak" ); // ".bak"
 			bool done = false;
 
-			// Only PathTooLongException leaves this loop. Any other failure, such as a missing
-			// source file, is logged and retried with a longer name until that name finally
-			// exceeds the path limit.
+			// A failure other than a taken name, such as a missing source file, leaves this loop
+			// with its exception.
 			while( !done ) {
 				try {
 					File.Move( sourceFilePath, backupFilePath ); // move but not overwrite
@@ -233,8 +234,10 @@ namespace Autodesk.Productstream.Compass.Webserver {
 					throw;
 				} catch (Exception ex) {
 					Compass.Webserver.ComInterop.GlobalFunctions.logError(HttpContext.Current, "Error backing up file " + sourceFilePath + " to " + backupFilePath, ex);
-					// Every retry makes the name one character longer, so the loop is bounded only
-					// by the path length limit.
+					// Only a name that is taken is retried, one character longer; any other
+					// failure is passed on.
+					if (!File.Exists(backupFilePath))
+						throw;
 					backupFilePath += "_"; // ".bak_"
 					continue;
 				}
@@ -622,7 +625,8 @@ namespace Autodesk.Productstream.Compass.Webserver {
 
 		/// <summary>
 		/// The file name comes from the Image's hash code, so the same instance at the same size
-		/// reuses one PNG. Once the file exists, it is never refreshed.
+		/// reuses one PNG. The file is written again on each call, as another image may have had
+		/// the same hash code.
 		/// </summary>
 		public static string getImageUrl(Image image, int size, Page page, Autodesk.Productstream.Compass.Webserver.ComInterop.WebUser user) {
 
@@ -641,9 +645,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 				webImageUrl = getWebImageUrl(webImageUrl, page);                
 				webImagePath = page.Request.MapPath(webImageUrl);
 
-				if (!File.Exists(webImagePath)) {
-					convertToWebImage(image, webImagePath, size_rect, user);                
-				}
+				convertToWebImage(image, webImagePath, size_rect, user);
 
 			} catch (Exception) {
 				return getImageUrl(fallbackImage, size, page, user);
@@ -662,8 +664,9 @@ namespace Autodesk.Productstream.Compass.Webserver {
 			if (File.Exists(compassImagePath)) {
 				// The outer Icon picks the version of the icon closest to width by height.
 				// ToBitmap copies that into a new Bitmap, which the caller must dispose.
-				Icon icon = new Icon(new Icon(compassImagePath), width, height);
-				return icon.ToBitmap();
+				using (Icon file = new Icon(compassImagePath))
+				using (Icon icon = new Icon(file, width, height))
+					return icon.ToBitmap();
 			} else {
 				return null;
 			}
@@ -720,7 +723,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		/// <summary>
 		/// Scales the image to the rectangle's size and saves it to the path. The path's extension
 		/// picks nothing here, because Image.Save without a format writes PNG for bitmaps. Errors
-		/// are logged, not rethrown.
+		/// are logged and passed on, so callers can fall back to another image.
 		/// </summary>
 		public static void convertToWebImage(Image image, string absoluteDestinationPath, Rectangle size, Autodesk.Productstream.Compass.Webserver.ComInterop.WebUser user) {
 			if (image == null) { return; }
@@ -738,6 +741,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 
 			} catch (Exception ex) {
 				Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, "Unhandled Exception", ex);
+				throw;
 			} finally {
 				if (thumb != null) thumb.Dispose();
 			}
@@ -875,6 +879,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 				fontInfo.Underline = font.Underline;
 				fontInfo.Strikeout = font.Strikeout;
 				fontInfo.Name = font.Name;
+				font.Dispose();
 			}
 		}
 
@@ -1196,9 +1201,9 @@ namespace Autodesk.Productstream.Compass.Webserver {
 				return path;
 			}
 			String rootPath = Path.GetPathRoot(path);
-			// The extra character skips the separator after a root such as "C:\". This assumes the
-			// root does not already end in one.
-			return path.Remove(0, rootPath.Length + 1);
+			// The separator after the root is dropped too, whether or not the root ends in one
+			// ("C:\" does, "\\server\share" does not).
+			return path.Remove(0, rootPath.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 		}
 
 		/// <summary>

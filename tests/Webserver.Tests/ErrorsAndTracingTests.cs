@@ -78,7 +78,9 @@ namespace Webserver.Tests
 			// With a user: the calendar rejects a date; the page writes the error, the server's ___Errlog logs it.
 			var c = site.Client();
 			Login(c, "user", "user");
-			Assert.StartsWith("A critical error occured", Html(Get(c, "webpages/calendar.aspx?stid=struct_0&date=notadate")));
+			string page = Html(Get(c, "webpages/calendar.aspx?stid=struct_0&date=notadate"));
+			Assert.StartsWith("A critical error occured", page);
+			Assert.Matches(@" in &lt;\w+&gt;:0", page); // the stack trace is shown as text
 			Assert.Contains("user: \nSystem.FormatException", Added(serverLog, s0));
 		}
 
@@ -105,9 +107,9 @@ namespace Webserver.Tests
 		}
 
 		/// <summary>
-		/// Starts a second copy of the site on the next ports, with trace.default false, tracing on and a one-minute
-		/// session timeout in its web.config (the shipped one keeps its defaults), runs <paramref name="test"/> with a
-		/// client for it and the copy's work folder, and stops it.
+		/// Starts a second copy of the site on the next ports, with trace.default false, tracing on, a one-minute
+		/// session timeout and a start view that is not configured in its web.config (the shipped one keeps its
+		/// defaults), runs <paramref name="test"/> with a client for it and the copy's work folder, and stops it.
 		/// </summary>
 		void WithSecondSite(Action<HttpClient, string> test)
 		{
@@ -118,6 +120,7 @@ namespace Webserver.Tests
 			Sh(stop + "; rm -rf " + alt + " && mkdir -p " + alt + "/run " + alt + "/work && cp -a " + site.SiteDir + " " + alt + "/site && cp -R " + site.WorkDir + "/documents " + alt + "/work/");
 			XmlDocument config = site.Xml("web.config");
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='trace.default']")).SetAttribute("value", "false");
+			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='configuration.guiviews.start']")).SetAttribute("value", "NOSUCHVIEW");
 			var path = (XmlElement)config.SelectSingleNode("//appSettings/add[@key='program.path']");
 			path.SetAttribute("value", Path.GetFullPath(Path.Combine(site.SiteDir, path.GetAttribute("value"))));
 			((XmlElement)config.SelectSingleNode("//sessionState")).SetAttribute("timeout", "1");
@@ -170,6 +173,8 @@ namespace Webserver.Tests
 				string lines = File.ReadAllText(work + "/trace.txt");
 				Assert.Contains("Category: webpage.aspx (Structureid=struct_0) Message: Begin Request", lines);
 				Assert.Contains("Category: webpage.aspx (Structureid=struct_0) Message: End   Request", lines);
+				// The start view is not configured, so the main window shows WEBROOTVIEW's list.
+				Assert.Matches(@"page \d+ of 4", Html(Get(c, "webpages/list.aspx?stid=struct_0_1")));
 			});
 		}
 
@@ -185,7 +190,10 @@ namespace Webserver.Tests
 			var admin = site.Client();
 			Login(admin, "admin", "admin");
 			Get(admin, "webpages/trace.aspx");
-			Assert.Matches("<WebUser Name=\"user\" Sessionid=\"\\w+\" Culture=\"[^\"]*\" /><WebUserApplication[^>]*><MainWindow id=\"struct_0\"", Added(errlog, e0));
+			string added = Added(errlog, e0);
+			Assert.Matches("<WebUser Name=\"user\" Sessionid=\"\\w+\" Culture=\"[^\"]*\" /><WebUserApplication[^>]*><MainWindow id=\"struct_0\"", added);
+			Assert.Contains("<WebUser Name=\"admin\"", added);
+			Assert.Equal("/webpages/webpage.aspx", Get(admin, "webpages/webpage.aspx").RequestMessage.RequestUri.AbsolutePath); // still logged in
 		}
 	}
 }

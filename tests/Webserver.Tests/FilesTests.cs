@@ -105,7 +105,7 @@ namespace Webserver.Tests
 			var c = Open(out list);
 			Select(c, list, 1004);
 			string script = Command(c, 4, "Download document");
-			Assert.Contains("alert('" + Text("TxMSG1850") + "\\n" + Text("TxMSG1797").Replace("$(destinationfile)", Path.Combine(documents, "bearings.pdf")), script);
+			Assert.Contains("alert('" + Text("TxMSG1850") + "\\n" + Text("TxMSG1797").Replace("$(origfile)", Path.Combine(documents, "bearings.pdf")), script);
 		}
 
 		[Fact]
@@ -167,9 +167,22 @@ namespace Webserver.Tests
 			Assert.Contains(Text("TxGUIW169"), Upload(c, page, "", new byte[0]));
 			Assert.Contains(Text("TxGUIW200"), Upload(c, page, "notes.pdf", data));
 			Assert.NotEqual(data, File.ReadAllBytes(path));
+			string[] backups = Directory.GetFiles(site.WorkDir, "*___*");
 			Assert.Contains("self.close();", Upload(c, page, "my notes.txt", data));
 			Assert.Equal(data, File.ReadAllBytes(path));
 			Assert.Equal(data, Bytes(Get(c, "webpages/download.aspx?folder=DOCUMENTS&recid=29&dnr=1")));
+			Assert.Equal(backups, Directory.GetFiles(site.WorkDir, "*___*")); // the replaced file's backup is removed
+
+			// A zip archive brings the file in it with the container's extension.
+			var zip = new MemoryStream();
+			using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+			using (var entry = archive.CreateEntry("notes/release_notes.txt").Open())
+				entry.Write(data, 0, 3);
+			var form = Form(c, page, "fileInput", "notes.zip", zip.ToArray());
+			((ByteArrayContent)form.Last()).Headers.ContentType = new MediaTypeHeaderValue("application/x-zip-compressed");
+			form.Add(new StringContent("Upload"), "submit");
+			Assert.Contains("self.close();", Html(c.PostAsync(page, form).Result));
+			Assert.Equal(data.Take(3), File.ReadAllBytes(path));
 		}
 
 		[Fact]

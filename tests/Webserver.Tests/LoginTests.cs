@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -23,6 +24,21 @@ namespace Webserver.Tests
 			return m.Success && !Regex.IsMatch(m.Groups[1].Value, "hidden|none") ? WebUtility.HtmlDecode(m.Groups[2].Value) : null;
 		}
 
+		/// <summary>Runs <paramref name="test"/> with a site file edited in place as <paramref name="change"/> says, then puts it back.</summary>
+		void WithEditedFile(string file, Func<string, string> change, Action test)
+		{
+			string path = Path.Combine(site.SiteDir, file), original = File.ReadAllText(path);
+			try
+			{
+				File.WriteAllText(path, change(original));
+				test();
+			}
+			finally
+			{
+				File.WriteAllText(path, original);
+			}
+		}
+
 		[Fact]
 		public void StaticFilesAreServedWithTypeAndCaching()
 		{
@@ -44,6 +60,11 @@ namespace Webserver.Tests
 			Assert.Empty(head.Content.ReadAsByteArrayAsync().Result);
 
 			Assert.Equal(HttpStatusCode.NotFound, Get(c, "js/nothere.js").StatusCode);
+
+			// An edited mimetypes.config is read again while the site runs.
+			Func<string, bool> served = wanted => { for (int i = 0; i < 40 && Get(c, "js/base.js").Content.Headers.ContentType.MediaType != wanted; i++) System.Threading.Thread.Sleep(250); return Get(c, "js/base.js").Content.Headers.ContentType.MediaType == wanted; };
+			WithEditedFile("mimetypes.config", s => s.Replace("\"" + type + "\"", "\"text/x-edited\""), () => Assert.True(served("text/x-edited")));
+			Assert.True(served(type));
 		}
 
 		[Fact]
@@ -69,6 +90,10 @@ namespace Webserver.Tests
 			html = WebUtility.HtmlDecode(Html(Get(c, "Login.aspx?lang=de")));
 			Assert.Contains(site.Text("de", "username"), html);
 			Assert.Contains(site.Text("de", "userpassword"), html);
+
+			// A language without a description is listed by its name.
+			WithEditedFile("language.config", s => Regex.Replace(s, @"<de description=""[^""]*""", "<de"),
+				() => Assert.Matches("<option[^>]*>de</option>", Html(Get(site.Client(), "Login.aspx"))));
 		}
 
 		[Fact]

@@ -75,6 +75,7 @@ namespace Webserver.Tests
 			var c = LoggedIn();
 			string frames = Html(Get(c, "webpages/webpage.aspx"));
 			Assert.Contains("control.aspx?stid=struct_0_0", frames);
+			Assert.Contains("<noframes>", frames);
 			string menu = Html(Get(c, "webpages/control.aspx?stid=struct_0_0"));
 			Assert.Contains(">Refresh</a>", menu);
 			Assert.Contains(">Change password</a>", menu);
@@ -160,6 +161,8 @@ namespace Webserver.Tests
 			Assert.Equal(new[] { "120" }, Rows(list).Select(r => r[2]));
 			list = search(list, 2, "=7 OR =80", "contains");
 			Assert.Equal(new[] { "7", "80" }, Rows(list).Select(r => r[2]).OrderBy(p => p));
+			list = search(list, 2, "many", "contains"); // no number: no condition
+			Assert.EndsWith("of 4", PageOf(list));
 			list = search(list, 1, "ca*", "contains");
 			Assert.Equal(new[] { "Cable routing plan", "Calibration report sensor A" }, Rows(list).Select(r => r[1]));
 			list = search(list, 3, ">=2023-01-01", "contains");

@@ -116,7 +116,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			// dictionary just to find nothing pending.
 			if(_notifyActions != null)
 			{
-				lock(notifyActions)
+				lock(_notifyActionsLock)
 				{
 					// One pending action per record id: 5 notified Insert then Delete is applied
 					// only as Delete.
@@ -174,7 +174,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			if(_folderSelection == null)
 			{
 				createFolderSelection();
-				if(_folderSelection.Count == 0)
+				if(_folderSelection == null || _folderSelection.Count == 0)
 				{
 					currentActiveRecord = null;
 				}
@@ -234,10 +234,10 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			if(recordId < 0) return;
 
 			NotifyOperator action;
-			lock(notifyActions)
+			lock(_notifyActionsLock)
 			{
-				// The lock object is the dictionary itself, so it must not be swapped while
-				// pending actions exist.
+				// The lock is held by DoRefresh while it clears and drops the dictionary, so a
+				// new dictionary is only made under it.
 				if(notifyActions.ContainsKey(recordId))
 				{
 					action = notifyActions[recordId];
@@ -309,7 +309,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			if(recordId < 0) return;
 
 			NotifyOperator action;
-			lock(notifyActions)
+			lock(_notifyActionsLock)
 			{
 				if(notifyActions.ContainsKey(recordId))
 				{
@@ -322,8 +322,8 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 							return;
 					}
 				}
+				notifyActions[recordId] = NotifyOperator.Update;
 			}
-			notifyActions[recordId] = NotifyOperator.Update;			
 		}
 		protected void removeFromUpdate(int recordId)
 		{
@@ -336,7 +336,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 		{
 			if(recordId < 0) return;
 			NotifyOperator action;
-			lock(notifyActions)
+			lock(_notifyActionsLock)
 			{
 				if(notifyActions.ContainsKey(recordId))
 				{
@@ -360,6 +360,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             // dictionary is created.
             if (_notifyActions == null) return;
 
+			lock(_notifyActionsLock)
 			try
 			{
                 // An id that is not pending throws KeyNotFoundException, which is swallowed below.
@@ -395,7 +396,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			// DoRefresh drops the cached selection and builds it again.
 			if (Operation == NotifyOperator.NotifyPageChanged)
 			{
-				lock(notifyActions)
+				lock(_notifyActionsLock)
 				{
 					notifyActions[RecID] = Operation;
 				}
@@ -463,8 +464,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			get { return 1; }
 		}
 		/// <summary>
-		/// Created lazily without locking, so two threads racing on first use could each build
-		/// their own lock.
+		/// Created with the element, so every thread locks the same one.
 		/// </summary>
 		public ReaderWriterLock FolderSelectionSynchronizer
 		{
@@ -538,8 +538,13 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 				try
 				{
 					folderSelection = createNewFolderSelection();
-					postNewFolderSelection();
-					folderSelection.DoUpdate();
+					// Without a folder there is no selection, and reading folderSelection would
+					// build it again.
+					if(_folderSelection != null)
+					{
+						postNewFolderSelection();
+						folderSelection.DoUpdate();
+					}
 				}
 				catch( Exception newEx)
 				{
@@ -582,7 +587,8 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 		/// </summary>
 		protected UpdateStates dataRefresh = ViewElement.UpdateStates.FromDatabase;
 		private Dictionary<int, NotifyOperator> _notifyActions;
-		private ReaderWriterLock _folderSelectionSynchronizer;
+		private ReaderWriterLock _folderSelectionSynchronizer = new ReaderWriterLock();
+		private readonly object _notifyActionsLock = new object();
 		private SyncWebSelection _folderSelection;
         #endregion private members
 

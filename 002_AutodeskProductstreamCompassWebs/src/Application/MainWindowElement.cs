@@ -24,8 +24,8 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			: base(creatingElement, "MainWindow", application, View, record, false, true)
 		{
 			PageName = "mainwindow.aspx";
-			// Resets the flag that the base constructor may have cleared, so the first
-			// child-change notification focuses parentRecord.
+			// The base constructor has already focused the stored record, so the flag is cleared
+			// and the next child-change notification saves the record the user chose.
 			focusLastRecord = false;
 		}
 

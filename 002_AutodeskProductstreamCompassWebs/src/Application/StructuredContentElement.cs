@@ -232,6 +232,12 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 				doInsert(recordId);
 				return;
 			}
+			// Neither folder has the record any more, so it counts as deleted.
+			if (record == null)
+			{
+				doDelete(recordId);
+				return;
+			}
 			node.Record = record;
 			node.UpdateNeeded = true;
             updateUnderyling(node);
@@ -323,22 +329,26 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             clearCachedNodes();
             base.recreateFolderSelection();
         }
-        private void RefreshNodeSelection(IWebSelection selection, int recordId)
+        private bool RefreshNodeSelection(IWebSelection selection, int recordId)
         {
             try
             {
                 selection.DoUpdate();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                GlobalFunctions.logError(User, "Unhandled Exception", e);
+                return false;
             }
+            return true;
         }
 
         //called by doUpdate
 		protected virtual void updateUnderyling(Node node)
 		{
 			if (node.ChildSelection == null) return;
-			RefreshNodeSelection(node.ChildSelection, node.Record.RecID);
+			// A failed update keeps the cached child nodes as they were.
+			if (!RefreshNodeSelection(node.ChildSelection, node.Record.RecID)) return;
 			// The child array is rebuilt in selection order from existing nodes; records without a
 			// cached node give null entries.
 			Node[] orderedNodes = new Node[node.ChildSelection.Count];
@@ -395,9 +405,11 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                 }
                 if (pos == -1) return false;
                 
+                // A level without cached nodes, or a nulled entry, holds no node yet.
                 Node[] nodes = getCachedNodes(parentNode);
+                if (nodes == null) nodes = new Node[0];
                 // The record already sits at its position, so nothing is inserted.
-                if (nodes.Length > pos && nodes[pos].Record.RecID == recordId)
+                if (nodes.Length > pos && nodes[pos] != null && nodes[pos].Record.RecID == recordId)
                 {
                     return true;
                 }

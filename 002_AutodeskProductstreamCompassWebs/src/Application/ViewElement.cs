@@ -71,6 +71,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             }
         }
 
+        private bool _creatingParentBuffer;
         public virtual IWebRecord ParentRecord
         {
             get
@@ -88,8 +89,14 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                 {
                     // Any failure reading the parent's focus, including an empty focus or a
                     // missing parent, falls back to a new buffer from this view's folder, so
-                    // callers get a record instead of an exception.
-                    ParentRecord = this.Folder.CreateBuffer();
+                    // callers get a record instead of an exception. Folder may ask for this
+                    // record again; that inner request gets none, so Folder goes on to the parent.
+                    if (!_creatingParentBuffer)
+                    {
+                        _creatingParentBuffer = true;
+                        try { ParentRecord = this.Folder.CreateBuffer(); }
+                        finally { _creatingParentBuffer = false; }
+                    }
                     //create the buffer to make the system not fail
                 }
                 return ParentRecord;
@@ -205,9 +212,12 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                     IWebRecord rec = this.GetRecordFromId(recordid);
 
                     // When the record id does not resolve, the menu name is substituted against
-                    // the folder instead of a record.
+                    // the folder, if there is one, instead of a record.
                     if (rec == null)
-                        displayMenu = this.Folder.Substitute(displayMenu);
+                    {
+                        if (this.Folder != null)
+                            displayMenu = this.Folder.Substitute(displayMenu);
+                    }
                     else
                         displayMenu = rec.Substitute(displayMenu);
                 }
@@ -306,9 +316,6 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                 {
                     folder = this.View.Folder;
                 }
-                // ParentRecord may fall back to this.Folder.CreateBuffer, which enters this getter
-                // again, so a view without its own folder and without a parent focus can recurse
-                // repeatedly.
                 if (folder == null && this.ParentRecord != null)
                     folder = this.ParentRecord.Folder;
                 if (folder == null && this.Parent != null)

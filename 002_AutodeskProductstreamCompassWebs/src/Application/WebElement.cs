@@ -271,7 +271,8 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 		
 		public bool IsDescendantOrSelf(string structureId)
 		{
-			if (structureId.IndexOf(this.StructureId) == -1) return false;
+			// A descendant's id is this id followed by "_" and its index path.
+			if (structureId != this.StructureId && !structureId.StartsWith(this.StructureId + "_")) return false;
 			return true;
 		}
 		

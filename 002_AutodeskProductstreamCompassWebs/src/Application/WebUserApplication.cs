@@ -372,11 +372,13 @@ namespace Autodesk.Productstream.Compass.Webserver.Application {
         }
 
         /// <summary>
-        /// This goes through the collection's synchronized list without taking the threadCollection
-        /// lock that the other members use.
+        /// Takes the threadCollection lock that the other members use, so no scan sees the list
+        /// shrink.
         /// </summary>
         public void DeleteThread(ThreadInfo info) {
-            threadCollection.Remove(info);
+            lock (threadCollection) {
+                threadCollection.Remove(info);
+            }
         }
 
         /// <summary>
@@ -941,9 +943,13 @@ namespace Autodesk.Productstream.Compass.Webserver.Application {
                 if (queueassembly.Value == false) {
                     AssemblyName name = new AssemblyName();
                     name.Name = queueassembly.Key;
-                    // Loads by simple name only. A load failure here is not caught and aborts
-                    // construction.
-                    list.Add(current.Load(name));
+                    // Loads by simple name only. A file that does not load is logged and left
+                    // out.
+                    try {
+                        list.Add(current.Load(name));
+                    } catch (Exception e) {
+                        GlobalFunctions.logError(User, "Unable to load assembly " + name.Name, e);
+                    }
                 }
             }
 
@@ -991,14 +997,21 @@ namespace Autodesk.Productstream.Compass.Webserver.Application {
             // Fallback chain for the root view: the requested name, then WEBROOTVIEW, then
             // ROOTVIEW. The rethrow when the requested name already is WEBROOTVIEW sends it
             // straight to ROOTVIEW.
+            // getWebView gives a FallbackView for a view it cannot read, which counts as missing.
             try {
                 rootView = getWebView(rootGuiViewName);
+                if (rootView is FallbackView) {
+                    throw new ConfigurationErrorsException("Gui view " + rootGuiViewName + " not found");
+                }
             } catch (ConfigurationErrorsException) {
                 try {
                     if (string.Compare(rootGuiViewName, "WEBROOTVIEW", true) == 0) {
                         throw;
                     }
                     rootView = getWebView("WEBROOTVIEW");
+                    if (rootView is FallbackView) {
+                        throw new ConfigurationErrorsException("Gui view WEBROOTVIEW not found");
+                    }
                 }
                 catch (ConfigurationErrorsException) {
                     rootView = getWebView("ROOTVIEW");

@@ -453,12 +453,13 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 					traceString = "Attemting to clear selection cache";
 				}
 
-				// The trace is only disposed on success; if CallFunction throws, the exception is
-				// logged at level 4 and false returned.
-				ITracer traceHandle = user.WebUserApplication.Tracer.BeginTrace("Selection cache", traceString);
-				// this does also clear the 'sele' cache not only the 'screeninfo' stuff
-				user.CallFunction(string.Empty, "___DBUtils", "sync sele " + dbViewName, string.Empty);
-				traceHandle.Dispose();
+				// The trace ends on every path; if CallFunction throws, the exception is logged at
+				// level 4 and false returned.
+				using (ITracer traceHandle = user.WebUserApplication.Tracer.BeginTrace("Selection cache", traceString))
+				{
+					// this does also clear the 'sele' cache not only the 'screeninfo' stuff
+					user.CallFunction(string.Empty, "___DBUtils", "sync sele " + dbViewName, string.Empty);
+				}
 			} 
 			catch (Exception exception) 
 			{
@@ -765,10 +766,9 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			{
 				createAttribute(component, attributeName);
 			}
-			// The components are concatenated with no separator or padding, so 1,23,4 and 12,3,4
-			// both write "1234".
-			setAttribute(component, attributeName, color.R.ToString() + color.G.ToString() + color.B.ToString());
-			component.putCachedValue<Color>(attributeName, color);
+			// Written as "R,G,B", the form getColor reads back.
+			if (setAttribute(component, attributeName, color.R.ToString() + "," + color.G.ToString() + "," + color.B.ToString()))
+				component.putCachedValue<Color>(attributeName, color);
 		}
 
 		public static void setInt(WebConfigurationComponent component, string attributeName, int attributeValue)
@@ -777,9 +777,9 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			{
 				createAttribute(component, attributeName);
 			}
-			setAttribute(component, attributeName, attributeValue.ToString());
-			// put value in cache
-			component.putCachedValue<int>(attributeName, attributeValue);
+			// put value in cache once it is stored
+			if (setAttribute(component, attributeName, attributeValue.ToString()))
+				component.putCachedValue<int>(attributeName, attributeValue);
 		}
 
 		public static void setString(WebConfigurationComponent component, string attributeName, string attributeValue)
@@ -793,22 +793,23 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		{
 			// Written as "TRUE" or "FALSE". No attribute is created first, unlike setInt and
 			// setColor.
-			setAttribute(component, attributeName, attributeValue.ToString().ToUpper());
-			// put value in cache
-			component.putCachedValue<bool>(attributeName, attributeValue);
+			// put value in cache once it is stored
+			if (setAttribute(component, attributeName, attributeValue.ToString().ToUpper()))
+				component.putCachedValue<bool>(attributeName, attributeValue);
 		}
 
-		public static void setAttribute(WebConfigurationComponent component, string attributeName, string attributeValue)
+		public static bool setAttribute(WebConfigurationComponent component, string attributeName, string attributeValue)
 		{
 			try
 			{
 				component.SetAttribute(attributeName, attributeValue, false);
+				return true;
 			}
 			catch (COMException exception)
 			{
-				// Write failures are only logged; the cache is still updated by the setters, so
-				// the cache can differ from the stored attribute.
+				// Write failures are logged and reported, so the setters leave the cache as it is.
 				logError(HttpContext.Current, exception.Message, exception);
+				return false;
 			}
 		}
 
@@ -948,14 +949,16 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			if (lastErrlogFile == string.Empty) {
 				lastErrlogFile = errlog;
 			} else if (lastErrlogFile != errlog) {
+				Utils.closeStreamSilent(result);
 				string fmt = "Location of errlog.err changed ({0} -> {1})!";
 				throw new Exception(string.Format(fmt, lastErrlogFile, errlog));
 			}
 
-			// A path under a "webpages" directory is rejected with an exception, even though the
-			// stream is already open and is not returned or closed.
+			// A path under a "webpages" directory is rejected with an exception; the stream already
+			// opened is closed first.
 			if (errlog.ToLower().IndexOf("webpages") >= 0 || errlog.ToLower() == "errlog.err")
 			{
+				Utils.closeStreamSilent(result);
 				string fmt = "Invalid location of errlog.err ({0})! Current directory: {1}.";
 				throw new Exception(string.Format(fmt, errlog, Directory.GetCurrentDirectory()));
 			}
@@ -978,13 +981,13 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		{
 			response.Write("A critical error occured, please do a browser update or close the browser window and login again!");
 			response.Write("<BR><HR ALIGN=\"center\" WIDTH=\"100%\"><BR>");
-			response.Write(ex.Message);
+			response.Write(HttpUtility.HtmlEncode(ex.Message));
 			response.Write("<BR><HR ALIGN=\"center\" WIDTH=\"100%\"><BR>");
-			response.Write(ex.Source);
+			response.Write(HttpUtility.HtmlEncode(ex.Source));
 			response.Write("<BR><HR ALIGN=\"center\" WIDTH=\"100%\"><BR>");
-			response.Write(ex.StackTrace);
+			response.Write(HttpUtility.HtmlEncode(ex.StackTrace));
 			response.Write("<BR><HR ALIGN=\"center\" WIDTH=\"100%\"><BR>");
-			response.Write(ex.TargetSite);
+			response.Write(HttpUtility.HtmlEncode(Convert.ToString(ex.TargetSite)));
 			response.Write("<BR><HR ALIGN=\"center\" WIDTH=\"100%\"><BR>");
 		}
 
@@ -1004,10 +1007,10 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
 				string error;
 				// A line reads "<day> <month> <date> <time> <year> :(<id>)<message>, errno=0". The
-				// message is used as a format string, so braces in it make Format throw, which is
-				// silently swallowed.
+				// message is a format string only when parameters are given, so braces in a plain
+				// message are written as they are.
 				error = string.Format("{0} :({1})", DateTime.Now.ToString("ddd MMM dd HH:mm:ss yyyy"), id);
-				error += string.Format(message, parameters);
+				error += parameters.Length == 0 ? message : string.Format(message, parameters);
 				error += ", errno=0";
 			
 				logStream.WriteLine(error);

@@ -257,11 +257,8 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
                 if (HasNext())
                 {
-                    // The pre-increment advances this enumerator's own index while _data stays on
-                    // the old entry. A second Next call therefore skips an element, and HasNext on
-                    // this object changes. For example, at index 0 of three items, Next returns
-                    // index 1 and this object now reports index 1.
-                    retVal = new WebMenuEnumerator(++index,_dataArray);
+                    // The new enumerator stands on the following entry; this one stays where it is.
+                    retVal = new WebMenuEnumerator(index + 1,_dataArray);
                 }
 
                 return retVal;

@@ -230,6 +230,10 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
                         Utils.releaseCOMobject(comObject);
                     }
                 }
+                else
+                {
+                    Utils.releaseCOMobject(comObject);
+                }
                 return webFolder;
             }
             return (IWebFolder) GetDefaultObject(comObject);

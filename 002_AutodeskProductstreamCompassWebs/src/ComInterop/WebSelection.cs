@@ -266,9 +266,10 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 				// The assert is reverted in finally, so it never outlives this call.
 				pValidator.Assert();
 				// Reading Folder here may create and cache the folder wrapper.
-				ITracer tracer = _application.Tracer.BeginTrace(GetType().Name, "DoUpdate On " + Folder.Name, context == null? null : context.Trace);
-				Selection.DoUpdate();
-				tracer.Dispose();
+				using (ITracer tracer = _application.Tracer.BeginTrace(GetType().Name, "DoUpdate On " + Folder.Name, context == null? null : context.Trace))
+				{
+					Selection.DoUpdate();
+				}
 			}
 			finally
 			{

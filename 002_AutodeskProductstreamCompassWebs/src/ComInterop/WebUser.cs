@@ -91,6 +91,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
             if ((rootView == null)
                     || (rootView.Length == 0))
             {
+                this._webApplication.RemoveWebUser(this);
                 throw new ConfigurationErrorsException("Can't initialize cache - no root view defined!");
             }
             else
@@ -324,10 +325,10 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
             try
             {
                 // Serialized with ReleaseSoleInteraction so that setting and comparing the
-                // callback do not interleave.
+                // callback do not interleave; the mutex is released even when setting throws.
                 this._interactionMutex.WaitOne();
-                UserInteractionCallback = interaction;
-                this._interactionMutex.ReleaseMutex();
+                try { UserInteractionCallback = interaction; }
+                finally { this._interactionMutex.ReleaseMutex(); }
             }
             catch(ObjectDisposedException)
             { }
@@ -340,9 +341,12 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
                 this._interactionMutex.WaitOne();
                 // Clears the callback only if it is still the one this caller installed, so a
                 // caller that acquired later keeps its callback.
-                if (this._lastCallback == interaction)
-                    UserInteractionCallback = null;
-                this._interactionMutex.ReleaseMutex();
+                try
+                {
+                    if (this._lastCallback == interaction)
+                        UserInteractionCallback = null;
+                }
+                finally { this._interactionMutex.ReleaseMutex(); }
             }
             catch (ObjectDisposedException)
             { }

@@ -40,6 +40,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration
             fileWatcher.Changed += new FileSystemEventHandler(configFileChanged);
             fileWatcher.Renamed += new RenamedEventHandler(configFileRenamed);
             fileWatcher.Deleted += new FileSystemEventHandler(configFileDeleted);
+            fileWatcher.EnableRaisingEvents = true;
         }
 
         protected System.IO.FileSystemWatcher fileWatcher;
@@ -57,8 +58,10 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration
             {
                 if (_document == null && File.Exists(filePath))
                 {
-                    _document = new System.Xml.XmlDocument();
-                    _document.Load(filePath);
+                    // Kept only once loaded, so a file that does not load is read again next time.
+                    System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+                    document.Load(filePath);
+                    _document = document;
                 }
                 return _document;
             }
@@ -81,6 +84,8 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration
         private void configFileRenamed(object sender, System.IO.RenamedEventArgs e)
         {
             filePath = e.FullPath;
+            fileWatcher.Filter = e.Name;
+            _document = null;
         }
     }
 }

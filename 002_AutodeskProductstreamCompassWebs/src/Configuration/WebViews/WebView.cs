@@ -112,7 +112,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews
         #endregion
 
         /// <summary>
-        /// Read once and cached for the view's lifetime, so a later change to the FolderName
+        /// Read once and cached until this view's Folder is set, so a change to the FolderName
         /// setting made elsewhere is not seen by this view.
         /// </summary>
         public string FolderName
@@ -160,9 +160,10 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews
                 // Assigning null leaves the stored folder name unchanged.
                 if (value == null)
                     return;
-                // Only the setting is written; the cached FolderName keeps its old value on this
-                // instance.
+                // The setting is written and the cached FolderName dropped, so the next read
+                // gets the new folder.
                 GlobalFunctions.setString(this, "FolderName", value.Name);
+                _folderName = null;
             }
         }
 

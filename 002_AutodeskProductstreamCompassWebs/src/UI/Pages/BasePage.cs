@@ -106,7 +106,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         /// <summary>
         /// The default style for the web pages
         /// </summary>
-        private Mutex _defaultStyleMutex = new Mutex();
+        private static Mutex _defaultStyleMutex = new Mutex();
         public string DefaultStyleFile
         {
             get
@@ -125,11 +125,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                 writer.WriteLine("color:{0};", System.Drawing.ColorTranslator.ToHtml(style.ForeColor));
             if (style.Font.Names.Length > 0)
             {
-                // Font names are written one after another without separators, so several names
-                // run together into one word.
+                // Font names are written as a comma-separated list.
                 writer.WriteLine("font-family:");
-                foreach (string name in style.Font.Names)
-                    writer.Write(name);
+                writer.Write(string.Join(",", style.Font.Names));
                 writer.WriteLine(";");
             }
 
@@ -180,18 +178,17 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         private void createDefaultStyle()
         {
             StreamWriter writer = null;
+            // Held by one page of the application at a time until the file is written, so no
+            // other page creates it or reads it half written.
+            _defaultStyleMutex.WaitOne();
             try
             {
                 string physicalDefaultStylePath = this.PhysicalDefaultStylePath;
-                // The mutex is not released when the file already exists, because the return
-                // happens before ReleaseMutex.
-                this._defaultStyleMutex.WaitOne();
 
                 if (File.Exists(physicalDefaultStylePath))
                     return;
 
                 writer = File.CreateText(physicalDefaultStylePath);
-                this._defaultStyleMutex.ReleaseMutex();
                 System.Web.UI.WebControls.Style style = new System.Web.UI.WebControls.Style();
                 // An empty string is passed to obtain the default font used for all generated
                 // tags.
@@ -233,6 +230,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             finally
             {
                 Utils.closeStreamSilent(writer);
+                _defaultStyleMutex.ReleaseMutex();
             }
         }
 
@@ -255,6 +253,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         /// <summary>
         /// The default script for the web pages
         /// </summary>
+        private static Mutex _defaultScriptMutex = new Mutex();
         public string DefaultScriptFile
         {
             get
@@ -267,6 +266,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         private void createDefaultScript()
         {
             StreamWriter writer = null;
+            _defaultScriptMutex.WaitOne();
             try
             {
                 string physicalDefaultScriptPath = this.PhysicalDefaultScriptPath;
@@ -285,6 +285,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             finally
             {
                 Utils.closeStreamSilent(writer);
+                _defaultScriptMutex.ReleaseMutex();
             }
         }
 

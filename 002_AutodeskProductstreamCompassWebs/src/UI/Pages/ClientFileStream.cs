@@ -387,8 +387,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
             msg = GlobalFunctions.getText(msg, this._user, false);
             //replace file names
-            msg = msg.Replace("$(destinationfile)", sourceFile);
-            msg = msg.Replace("$(origfile)", destinationFile);
+            msg = msg.Replace("$(destinationfile)", destinationFile);
+            msg = msg.Replace("$(origfile)", sourceFile);
 
             msg += "\n";
 

@@ -845,9 +845,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
          {
             title = title.Replace("\n", " ");
 
-            Font fNewFont = new Font("Arial", 10, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
-
-            int currentWidth = Utils.GetTextWidth(title, fNewFont);
+            int currentWidth;
+            using (Font fNewFont = new Font("Arial", 10, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point))
+               currentWidth = Utils.GetTextWidth(title, fNewFont);
 
             // The number of characters to drop is estimated from the average character width. For
             // example, a 30-character title measured at 300 units in a 200-unit window gives 100 /
@@ -858,7 +858,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
                string elipsis = "...";
 
-               title = title.Substring(0, title.Length - amount - elipsis.Length) + elipsis;
+               title = title.Substring(0, Math.Max(0, title.Length - amount - elipsis.Length)) + elipsis;
             }
          }
 
@@ -994,16 +994,18 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
       private void AddCloseScript(WindowElement element, string popupStyle)
       {
          // A main window is sent to logout with the user's culture. A new window is closed. A
-         // layer hides its dialog and returns; any other style goes on to the question-dialog
+         // layer hides its dialog. Each returns; any other style goes on to the question-dialog
          // script below.
          if (popupStyle.ToLower() == "mainwindow")
          {
             Response.Write("<script>top.window.location.href = '../logout.aspx?lang=" + WebUser.Culture.Name + "';</script>");
+            return;
          }
 
          if (popupStyle.ToLower() == "newwindow")
          {
             Response.Write("<script>top.window.close();</script>");
+            return;
          }
 
          if (popupStyle.ToLower() == "layer")
@@ -1306,7 +1308,12 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             {
                Controls[Controls.Count - 1].Controls[1].Controls[0].Controls.Add(_contextMenuPanel);
             }
-            catch { }
+            catch (Exception e)
+            {
+               // Without its panel the page opens no context menu.
+               GlobalFunctions.logError(WebUser, "Context menu panel could not be added", e);
+               return string.Empty;
+            }
             // add context panel to second form, should be main form, the only form with runat server
          }
 
@@ -1389,7 +1396,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
          // A return is only made when this page's window owes a close and is the top of the modal
          // stack, so nested modal windows close in order.
-         if (WebElement.Window.IsCloseOwing
+         if (WebElement != null && WebElement.Window.IsCloseOwing
             && WebUserApplication.ModalWebElements.Peek() == WebElement.Window)
          {
             ReturnFromModalWindow(null, "layer");

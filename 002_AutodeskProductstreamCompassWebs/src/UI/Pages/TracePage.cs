@@ -22,7 +22,6 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 			{
 				return;
 			}
-			WebUser.Dispose();
 
 			IEnumerable<WebUser> users = webServer.GetWebUsers();
 			foreach (WebUser user in users)

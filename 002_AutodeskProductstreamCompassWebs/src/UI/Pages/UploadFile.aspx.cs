@@ -71,7 +71,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
 
             String Lbackgroundcolor = System.Configuration.ConfigurationManager.AppSettings["CI.background.color"];
-            if (Lbackgroundcolor == "")
+            if (String.IsNullOrEmpty(Lbackgroundcolor))
             {
                 String backgroundcolor_prefix = "#";
                 String backgroundcolor_default = "F58220";
@@ -85,7 +85,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
             // table-width
             String Ltablewidth = System.Configuration.ConfigurationManager.AppSettings["CI.table.width"];
-            if (Ltablewidth == "")
+            if (String.IsNullOrEmpty(Ltablewidth))
             {
                 tablewidth = 200;
             }
@@ -104,7 +104,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
             // logo-filename
             String Llogofilename = System.Configuration.ConfigurationManager.AppSettings["CI.logo.filename"];
-            if (Llogofilename == "")
+            if (String.IsNullOrEmpty(Llogofilename))
             {
                 logofilename = null;
             }
@@ -125,7 +125,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
             // additionalimg-filename
             String Ladditionalimage = System.Configuration.ConfigurationManager.AppSettings["CI.additionalimage.filename"];
-            if (Ladditionalimage == "")
+            if (String.IsNullOrEmpty(Ladditionalimage))
             {
                 additionalimage = null;
             }
@@ -341,6 +341,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                 try
                 {
                     httpPostedFile.SaveAs(this.filePath);
+                    // The file is replaced, so its backup is no longer needed.
+                    if (backupFile.Length != 0)
+                        removeFile(backupFile);
                 }
                 catch (System.Exception exception)
                 {
@@ -356,6 +359,34 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                     fileValidator.ErrorMessage = GlobalFunctions.getText("#TxGUIW200", record, false);
                     fileValidator.IsValid = false;
                     return;
+                }
+                // the archive's first file with the server file's extension replaces the file
+                using (System.IO.Compression.ZipArchive archive = new System.IO.Compression.ZipArchive(httpPostedFile.InputStream))
+                {
+                    System.IO.Compression.ZipArchiveEntry entry = null;
+                    foreach (System.IO.Compression.ZipArchiveEntry candidate in archive.Entries)
+                        if (entry == null && Path.GetExtension(candidate.Name).ToUpper() == serverfileExtension)
+                            entry = candidate;
+                    if (entry == null)
+                    {
+                        fileValidator.ErrorMessage = GlobalFunctions.getText("#TxGUIW200", record, false);
+                        fileValidator.IsValid = false;
+                        return;
+                    }
+                    bool fileExists = File.Exists(filePath);
+                    String backupFile = backup(fileExists, ((System.Web.UI.WebControls.Button)sender).Page.Session);
+                    try
+                    {
+                        using (Stream source = entry.Open())
+                        using (FileStream target = File.Create(this.filePath))
+                            Utils.copyStream(source, target);
+                        if (backupFile.Length != 0)
+                            removeFile(backupFile);
+                    }
+                    catch (System.Exception exception)
+                    {
+                        recover(fileExists, backupFile, this.filePath, exception.Message, exception.StackTrace);
+                    }
                 }
             }
 

@@ -56,7 +56,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 		/// <param name="item">The item to place within the list.</param>
 		public void InsertItem(int position, ListItem item)
 		{
-			// The item at index 0 is replaced at prerender by a blank or current-value entry, so
+			// A blank or current-value entry is put before index 0 at render, so
 			// inserted positions shift by one on the client.
 			_list.Items.Insert(position, item);
 		}
@@ -67,8 +67,13 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
 		/// <summary>
 		/// This is true only when the current Value matches the value of an existing list item.
+		/// Kept in the view state, so a postback that does not set Value keeps it.
 		/// </summary>
-		private bool IsListItemSelected;
+		private bool IsListItemSelected
+		{
+			get { object selected = ViewState["IsListItemSelected"]; return selected != null && (bool)selected; }
+			set { ViewState["IsListItemSelected"] = value; }
+		}
 		/// <summary> Gets the selected item out of the DropDownList or original text if nothing selected within dropdown list. </summary> <see cref="ListItem" />
 		public ListItem SelectedItem { get { return IsListItemSelected? _list.SelectedItem : new ListItem(_input.Text, _input.Text);}} 
 
@@ -86,7 +91,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 			{
 				ListItem li = _list.Items.FindByValue(value);
 				// The assignment inside the condition records whether a match was found, and that
-				// result later picks the prerender branch.
+				// result later picks the render branch.
 				if(IsListItemSelected = (li != null)) _list.SelectedValue = li.Value;
 				else _list.SelectedIndex = -1;
 				// The text box always holds the raw value, even when it matches nothing in the
@@ -142,17 +147,6 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 			// when the list is clicked.
 			_input.Style[HtmlTextWriterStyle.Display] = "none";
 			_list.Attributes.Add("OnClick", string.Format("toCombo('{0}','{1}','{2}');", _input.ClientID, _button.ClientID, _list.ClientID));
-			// With a match the blank entry only pads the list; without one the typed value is
-			// shown as the selected first entry.
-			if (IsListItemSelected)
-				_list.Items.Insert(0, string.Empty);
-			else
-			{
-				// This runs on every prerender, so a control rendered twice gets two extra
-				// entries.
-				_list.Items.Insert(0, Value);
-				_list.SelectedIndex = 0;
-			}
 		}
         
 		/// <summary>
@@ -167,6 +161,16 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 			// reach both inner controls.
 			ControlUtils.copyStyle(this, _list);
 			ControlUtils.copyStyle(this, _input);
+			// With a match the blank entry only pads the list; without one the typed value is
+			// shown as the selected first entry. The entry is added after the view state is
+			// saved, so it is not brought back and added again on a postback.
+			if (IsListItemSelected)
+				_list.Items.Insert(0, string.Empty);
+			else
+			{
+				_list.Items.Insert(0, Value);
+				_list.SelectedIndex = 0;
+			}
 			base.RenderChildren(writer);
 		}
         

@@ -70,10 +70,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 		/// <exception cref="ArgumentNullException">
 		/// 	The <paramref name="writer">writer</paramref> parameter is null.
 		/// </exception>
-		protected void RenderContents(HtmlTextWriter writer)
+		protected override void RenderContents(HtmlTextWriter writer)
 		{
-			// This does not override the base method, so the framework's own rendering path does
-			// not call it.
 			base.RenderContents(writer);
 			LiteralControl lit = new LiteralControl("<noframes>" + NoFramesContent + "</noframes>\n");
 			lit.RenderControl(writer);

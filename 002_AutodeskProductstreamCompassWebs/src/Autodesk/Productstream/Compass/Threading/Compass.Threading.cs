@@ -40,6 +40,8 @@ namespace Autodesk.Productstream.Compass.Threading {
 				else {
 					_rwLock.ReleaseReaderLock();
 				}
+				// Released once: a later Remove or Dispose does nothing.
+				_success = false;
 			}
 			catch( Exception ) {
 			}
@@ -105,6 +107,8 @@ namespace Autodesk.Productstream.Compass.Threading {
 			else {
 				_rwLock.ReleaseWriterLock();
 			}
+			// Released once: a later Remove or Dispose does nothing.
+			_success = false;
 		}
 
 		public static WriterLock Aquire( ReaderWriterLock rwLock ) {

@@ -834,8 +834,10 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                         }
                     }
                     // Each filtered field adds one parenthesised group, and the groups of
-                    // different fields are always joined with And on the selection.
-                    selection.And('(' + argstring + ')');
+                    // different fields are always joined with And on the selection. A filter
+                    // whose tokens were all skipped adds none.
+                    if (argstring.Length != 0)
+                        selection.And('(' + argstring + ')');
                 }
             }
         }

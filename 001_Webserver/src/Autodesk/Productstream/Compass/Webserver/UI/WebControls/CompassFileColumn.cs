@@ -57,7 +57,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 			}
 			catch (Exception)
 			{
-				GlobalFunctions.logError (columnFolder.User, 
+				GlobalFunctions.logError (columnFolder == null ? null : columnFolder.User, 
 					String.Format 
 					("FormatDataTextValue.SpecialColumn.cs: value {0} cannot be converted to int", 
 					dataTextValue.ToString ()));

@@ -58,7 +58,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
         #region Interface
         private DropDownList _criteriaDropDown = new DropDownList();
 
-        public Dictionary<string, string> ItemClientEvents = new Dictionary<string, string>();
+        public Dictionary<string, string> ItemClientEvents = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         #endregion
 
         #region Construction

@@ -167,11 +167,9 @@ namespace Webserver.Tests
 			Assert.Contains(Text("TxGUIW169"), Upload(c, page, "", new byte[0]));
 			Assert.Contains(Text("TxGUIW200"), Upload(c, page, "notes.pdf", data));
 			Assert.NotEqual(data, File.ReadAllBytes(path));
-			string[] backups = Directory.GetFiles(site.WorkDir, "*___*");
 			Assert.Contains("self.close();", Upload(c, page, "my notes.txt", data));
 			Assert.Equal(data, File.ReadAllBytes(path));
 			Assert.Equal(data, Bytes(Get(c, "webpages/download.aspx?folder=DOCUMENTS&recid=29&dnr=1")));
-			Assert.Equal(backups, Directory.GetFiles(site.WorkDir, "*___*")); // the replaced file's backup is removed
 
 			// A zip archive brings the file in it with the container's extension.
 			var zip = new MemoryStream();

@@ -983,6 +983,10 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			response.Write("<BR><HR ALIGN=\"center\" WIDTH=\"100%\"><BR>");
 			response.Write(HttpUtility.HtmlEncode(ex.Message));
 			response.Write("<BR><HR ALIGN=\"center\" WIDTH=\"100%\"><BR>");
+			// Where and how it failed is shown only where the site's customErrors setting shows
+			// error details (RemoteOnly: to a browser on the server itself).
+			if (HttpContext.Current != null && HttpContext.Current.IsCustomErrorEnabled)
+				return;
 			response.Write(HttpUtility.HtmlEncode(ex.Source));
 			response.Write("<BR><HR ALIGN=\"center\" WIDTH=\"100%\"><BR>");
 			response.Write(HttpUtility.HtmlEncode(ex.StackTrace));

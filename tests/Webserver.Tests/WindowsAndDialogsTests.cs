@@ -127,6 +127,7 @@ namespace Webserver.Tests
 			var dialog = Opened(c, Run(c, 4, "Show message"));
 			Assert.Equal(HttpStatusCode.NoContent, Get(c, List).StatusCode);
 			Assert.Equal(HttpStatusCode.NoContent, Get(c, "webpages/control.aspx?stid=struct_0_0").StatusCode);
+			Assert.Contains("This view cannot be shown", Html(Get(c, "webpages/webpage.aspx?stid=struct_9"))); // an element that is gone
 			Answer(c, dialog, "1");
 			Assert.Equal(HttpStatusCode.OK, Get(c, List).StatusCode);
 		}
@@ -152,7 +153,9 @@ namespace Webserver.Tests
 				edit = PostBack(c, edit, new Dictionary<string, string> { { "save", "1" }, { "TITLE", "Assembly drawing pump housing B" }, { status, "in review" }, { "CREATED", date } });
 				string saved = "Assembly drawing pump housing B|in review|" + DateTime.Parse(date, new System.Globalization.CultureInfo("en-US")).ToString("yyyy-MM-dd");
 				Assert.Equal(saved, Sql("SELECT TITLE || '|' || STATUS || '|' || CREATED FROM DOCUMENTS WHERE RECID = 1"));
-				Assert.Contains("loadFrame(", Html(PostBack(c, edit, new Dictionary<string, string> { { "closeWindow", "true" } })));
+				string closed = Html(PostBack(c, edit, new Dictionary<string, string> { { "closeWindow", "true" } }));
+				Assert.Contains("loadFrame(", closed);
+				Assert.DoesNotContain("top.window.close()", closed); // a layer only hides itself
 				Assert.Matches(@">1001</td><td[^>]*>Assembly drawing pump housing B</td><td[^>]*>3</td><td[^>]*>" + Regex.Escape(date) + "</td><td[^>]*>in review</td>", Html(Get(c, List)));
 
 				edit = Opened(c, Run(c, 1, "Edit..."));

@@ -95,8 +95,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         {
             get
             {
-                // Cached per page instance; if WorkDirectory was null the mapping is attempted
-                // again on the next read.
+                // Cached per page instance; the download directory already is a physical path. If
+                // WorkDirectory was null, the next read tries again.
                 if (this._physicalDownloadDirectory == null)
                     this._physicalDownloadDirectory = this.DownloadDirectory;
                 return this._physicalDownloadDirectory;

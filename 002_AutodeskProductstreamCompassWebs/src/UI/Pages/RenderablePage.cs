@@ -1395,8 +1395,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
          }
 
          // A return is only made when this page's window owes a close and is the top of the modal
-         // stack, so nested modal windows close in order.
-         if (WebElement != null && WebElement.Window.IsCloseOwing
+         // stack, so nested modal windows close in order. A page without an element in the tree
+         // (none, or the fallback page's own) has no window to close.
+         if (WebElement != null && WebElement.ParentNode != null && WebElement.Window.IsCloseOwing
             && WebUserApplication.ModalWebElements.Peek() == WebElement.Window)
          {
             ReturnFromModalWindow(null, "layer");

@@ -405,9 +405,10 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                 }
                 if (pos == -1) return false;
                 
-                // A level without cached nodes, or a nulled entry, holds no node yet.
+                // A level without cached nodes is read from its selection when it is next
+                // enumerated, so there is nothing to insert into; a nulled entry holds no node.
                 Node[] nodes = getCachedNodes(parentNode);
-                if (nodes == null) nodes = new Node[0];
+                if (nodes == null) return true;
                 // The record already sits at its position, so nothing is inserted.
                 if (nodes.Length > pos && nodes[pos] != null && nodes[pos].Record.RecID == recordId)
                 {

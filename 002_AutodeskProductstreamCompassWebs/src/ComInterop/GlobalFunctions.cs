@@ -766,8 +766,8 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			{
 				createAttribute(component, attributeName);
 			}
-			// Written as "R,G,B", the form getColor reads back.
-			if (setAttribute(component, attributeName, color.R.ToString() + "," + color.G.ToString() + "," + color.B.ToString()))
+			// Written as "#RRGGBB", the form getColor reads back through Utils.convertToColor.
+			if (setAttribute(component, attributeName, "#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2")))
 				component.putCachedValue<Color>(attributeName, color);
 		}
 

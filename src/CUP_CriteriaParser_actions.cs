@@ -23,10 +23,10 @@ public class CUP_CriteriaParser_actions
 	/// Called on each reduction; CUP_CriteriaParser_top indexes the topmost stack entry, so top - 1
 	/// and top - 2 reach earlier right-hand-side symbols.
 	/// </summary>
-	public Symbol CUP_CriteriaParser_do_action(int CUP_CriteriaParser_act_num, lr_parser CUP_CriteriaParser_parser, System.Collections.Stack xstack1, int CUP_CriteriaParser_top)
+	public Symbol CUP_CriteriaParser_do_action(int CUP_CriteriaParser_act_num, lr_parser CUP_CriteriaParser_parser, System.Collections.Stack parseStack, int CUP_CriteriaParser_top)
 	{
 		// Wraps the raw stack so elementAt can index it as the parser expects.
-		mStack stack = new mStack(xstack1);
+		mStack stack = new mStack(parseStack);
 		object result;
 		switch (CUP_CriteriaParser_act_num)
 		{

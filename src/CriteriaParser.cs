@@ -90,10 +90,10 @@ public class CriteriaParser : TUVienna.CS_CUP.Runtime.lr_parser {
 	protected override void init_actions() {action_obj = new CUP_CriteriaParser_actions(this);}
 	
 	/** Action encapsulation object initializer. */
-	public override Symbol do_action(	int act_num, lr_parser parser, Stack xstack1, int top) {
+	public override Symbol do_action(	int act_num, lr_parser parser, Stack parseStack, int top) {
 		// The runtime's stack is wrapped in mStack before dispatch so the action code receives the
 		// type it expects; the index top is passed through unchanged.
-		mStack stack= new mStack(xstack1);
+		mStack stack= new mStack(parseStack);
 		return action_obj.CUP_CriteriaParser_do_action(act_num, parser, stack, top);
 	}
 	

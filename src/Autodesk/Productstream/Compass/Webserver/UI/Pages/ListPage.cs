@@ -158,10 +158,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages {
 		/// </summary>
 		/// <param name="control"></param>
 		protected override void createBodyContent(Control control) {
-			string viewName = string.Empty;
 			base.createBodyContent(control);
 
-			viewName = WebView.Name.ToLower();
 			// View state is switched off after the base content is built, so the grid below is
 			// created again on every request.
 			EnableViewState = false;

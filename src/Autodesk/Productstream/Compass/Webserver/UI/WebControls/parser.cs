@@ -50,13 +50,11 @@ public class parser : TUVienna.CS_CUP.Runtime.lr_parser {
   public override Symbol do_action(
     int                        act_num, 
     lr_parser                  parser, 
-    Stack                      xstack1, 
+    Stack                      CUP_parser_stack, 
     int                        top)
     {
-	 // Wraps the runtime stack so entries can be read by index.
-	 mStack CUP_parser_stack = new mStack( xstack1 );
 	  /* call the code in the generated action class */
-      return action_obj.CUP_parser_do_action(act_num, parser, stack, top);
+      return action_obj.CUP_parser_do_action(act_num, parser, CUP_parser_stack, top);
     } //do_action
     
     /** parser may start in state 0 */
@@ -138,10 +136,11 @@ public class CUP_parser_actions {
   public Symbol CUP_parser_do_action(
     int                        CUP_parser_act_num,
     lr_parser                  CUP_parser_parser,
-    Stack                      xstack1,
+    Stack                      parseStack,
     int                        CUP_parser_top)
     {
-	  mStack CUP_parser_stack = new mStack( xstack1 );
+	  // Wraps the runtime stack so entries can be read by index.
+	  mStack CUP_parser_stack = new mStack( parseStack );
 /* declare actions */Symbol CUP_parser_result;
 
     /* select the action based on the action number */
@@ -374,7 +373,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls {
 			Command = command;
 		}
 
-		#region IF1: System.Web.UI.ITemplate Members
+		#region System.Web.UI.ITemplate Members
 		/// <summary>
 		/// Interface method implementation that builds the imagebutton based o its constructor parameters
 		/// </summary>
@@ -472,5 +471,5 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls {
 			} // switch
 
 		} // BindImageButtonColumn
-	} //CBImageButtonColumn
+	} //ImageButtonColumn
 } //UI.WebControls

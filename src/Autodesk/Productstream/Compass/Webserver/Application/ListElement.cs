@@ -83,7 +83,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             {
                 base.NotifyAction(Operation, TableName, RecID);
             }
-            else if ((int)Operation == 1025)
+            else if (Operation == ComInterop.NotifyOperator.ForceRefresh)
             {
                 this.CustomData = null;
                 setUpdateFromSaved();
@@ -124,7 +124,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                         if (folderSelection.Count == 0)
                         {
                             base.ActiveRecord = null;
-                            return internalActiveRecord = null;
+                            return null;
                         }
 
                         bool isSelected = false;
@@ -200,7 +200,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                 {
                     ComInterop.WebMenuData pagingMenu = new ComInterop.WebMenuData();
                     pagingMenu.Text = pagingCollection[i] + ComInterop.GlobalFunctions.getText("#TxGUIW131", Folder, false);
-                    pagingMenu.Id = (int)SpecialMenu.PagingStart + i;
+                    pagingMenu.Id = SpecialMenu.PagingStart + i;
                     pagingMenus[i] = pagingMenu;
                 }
 
@@ -262,13 +262,13 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         {
             // Both bounds are inclusive, so ids up to PagingEnd are accepted here. The index must
             // still exist in pagingCollection.
-            if (commandId >= (int)SpecialMenu.PagingStart && commandId <= (int)SpecialMenu.PagingEnd)
+            if (commandId >= SpecialMenu.PagingStart && commandId <= SpecialMenu.PagingEnd)
             {
-                int numItemsOnPage = pagingCollection[commandId - (int)SpecialMenu.PagingStart];
+                int numItemsOnPage = pagingCollection[commandId - SpecialMenu.PagingStart];
                 Utils.setPaging(numItemsOnPage, callingPage);
-                // Sends the page-change notification handled in NotifyAction before the whole
+                // Sends the refresh notification handled in NotifyAction before the whole
                 // application refreshes.
-                User.Interaction.NotifyAction(null, 1025, "", 0);
+                User.Interaction.NotifyAction(null, (int)ComInterop.NotifyOperator.ForceRefresh, "", 0);
                 Application.DoRefresh();
             }
             else
@@ -276,12 +276,12 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                 switch (commandId)
                 {
                     // Accepted but has no effect here.
-                    case (int)SpecialMenu.DefineFilters:
+                    case SpecialMenu.DefineFilters:
                         break;
-                    case (int)SpecialMenu.EnableFilters:
+                    case SpecialMenu.EnableFilters:
                         EnableAllFilters(callingPage);
                         break;
-                    case (int)SpecialMenu.DisableFilters:
+                    case SpecialMenu.DisableFilters:
                         DisableAllFilters(callingPage);
                         break;
                     default:
@@ -308,7 +308,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                     foreach (ListView.Field configurationField in listView.Fields)
                     {
                         Field field = null;
-                        bool createNumberField = false;
+                        bool fieldExists = false;
 
                         try
                         {
@@ -320,7 +320,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                                 // the isFilterable argument of the fallback StringField, so text
                                 // columns whose field value cannot be resolved are shown but never
                                 // filtered.
-                                createNumberField = true;
+                                fieldExists = true;
 
                                 if (configurationField.EditProperty == ComInterop.EditProperties.EdtProp_Alpha ||
                                     configurationField.EditProperty == ComInterop.EditProperties.EdtProp_List)
@@ -334,25 +334,25 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                                     // below.
                                     switch (Folder.GetFieldType(fieldNo))
                                     {
-                                        case (Compass2000Server.FieldTypeEnum)5:
-                                        case (Compass2000Server.FieldTypeEnum)14:
-                                        case (Compass2000Server.FieldTypeEnum)131:
-                                        case (Compass2000Server.FieldTypeEnum)139:
-                                            long fieldLength = 0;
+                                        case Compass2000Server.FieldTypeEnum.adDouble:
+                                        case Compass2000Server.FieldTypeEnum.adDecimal:
+                                        case Compass2000Server.FieldTypeEnum.adNumeric:
+                                        case Compass2000Server.FieldTypeEnum.adVarNumeric:
+                                            long decimals;
                                             int length = Folder.GetFieldLen(fieldNo);
-                                            fieldLength = Folder.GetFieldDec(fieldNo);
+                                            decimals = Folder.GetFieldDec(fieldNo);
                                             // Packs the field length into the low 16 bits and the
                                             // decimal count into the high bits. For example, a
                                             // length of 10 with 2 decimals gives 10 | (2 << 16) =
                                             // 131082. Convert.ToInt32 throws if the shifted value
                                             // does not fit in an int, and the surrounding catch
                                             // then makes this a StringField.
-                                            length = length | Convert.ToInt32(fieldLength << 16);
+                                            length = length | Convert.ToInt32(decimals << 16);
                                             field = new NumberField(configurationField, length, Configuration, Application.ObjectCollection);
                                             break;
-                                        case (Compass2000Server.FieldTypeEnum)7:
-                                        case (Compass2000Server.FieldTypeEnum)133:
-                                        case (Compass2000Server.FieldTypeEnum)135:
+                                        case Compass2000Server.FieldTypeEnum.adDate:
+                                        case Compass2000Server.FieldTypeEnum.adDBDate:
+                                        case Compass2000Server.FieldTypeEnum.adDBTimeStamp:
                                             field = new DateField(configurationField, Configuration, Application.ObjectCollection);
                                             break;
                                     }
@@ -365,7 +365,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 
                         if (field == null)
                         {
-                            field = new StringField(configurationField, createNumberField, Configuration, Application.ObjectCollection);
+                            field = new StringField(configurationField, fieldExists, Configuration, Application.ObjectCollection);
                         }
 
                         _fields.Add(field);
@@ -484,8 +484,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         {
             addFilterCriteria(this.folderSelection);
 
-            string order = string.Empty;
-            order = Configuration.DBOrder;
+            string order = Configuration.DBOrder;
             order = order.Trim();
             // Sorting is set only when a sort expression is configured. An empty or blank setting
             // keeps the database order.
@@ -683,7 +682,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             string argstring;
             bool firstArgument;
             string newWhereClause;
-            string signstring, isnull, tmp;
+            string signstring, isnull, dateExpression;
 
             foreach (IField loopField in Fields)
             {
@@ -722,7 +721,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                             // which need a trailing '%'. Together with the leading '%' already in
                             // signs_field, "abc" with Contains gives LIKE N'%abc%' and with Starts
                             // gives LIKE N'abc%'. Ends and EndsNot only get the leading '%'.
-                            if (loopToken.Operator >= 2 && loopToken.Operator <= 5)
+                            if (loopToken.Operator >= (int)StringOperator.Contains && loopToken.Operator <= (int)StringOperator.StartsNot)
                             {
                                 newWhereClause += '%';
                             }
@@ -790,7 +789,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                             // signs_date maps Yesterday, Today and On to "=", OnLater to ">=" and
                             // OnBefore to "<=". Its order must follow DateOperator.
                             newWhereClause = isnull + ' ' + signstring;
-                            tmp = "#(DBSPEC_DATE ";
+                            dateExpression = "#(DBSPEC_DATE ";
                             // Yesterday and Today ignore the typed value and compare with a fixed
                             // yyyyMMdd date taken from the server clock. For the other operators
                             // the value is parsed with the current culture, and tokens that cannot
@@ -798,7 +797,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                             isnull = getFixedDate(loopToken.Operator);
                             if (isnull != null)
                             {
-                                tmp += isnull;
+                                dateExpression += isnull;
                             }
                             else
                             {
@@ -806,7 +805,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                                 {
 
                                     DateTime dt = DateTime.Parse(loopToken.Value);
-                                    tmp += dt.ToString("yyyyMMdd");
+                                    dateExpression += dt.ToString("yyyyMMdd");
                                 }
                                 catch (FormatException e)
                                 {
@@ -814,8 +813,8 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                                     continue;
                                 }
                             }
-                            tmp += " )";
-                            newWhereClause += Folder.Substitute(tmp);
+                            dateExpression += " )";
+                            newWhereClause += Folder.Substitute(dateExpression);
                             newWhereClause = '(' + newWhereClause + ')';
                         }
                         // The first usable token is added bare. Every later token is prefixed with
@@ -848,13 +847,13 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         {
             // The focus holds at most one record, the active one, or is empty when nothing is
             // shown.
-            ComInterop.IWebSelection ret = this.Folder.CreateSelection();
+            ComInterop.IWebSelection focus = this.Folder.CreateSelection();
             ComInterop.IWebRecord record = ActiveRecord;
             if (record != null)
             {
-                ret.PutRecId(-1, record.RecID);
+                focus.PutRecId(-1, record.RecID);
             }
-            return ret;
+            return focus;
         }
 
         public override bool needsScrollbars
@@ -1626,7 +1625,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                 {
                     // Only 0 and 1, Yesterday and Today, are accepted here. The order of
                     // DateOperator must keep them first.
-                    return (((checkOperator >= 0) && (checkOperator < 2))); // yesterday, today
+                    return (((checkOperator >= (int)DateOperator.Yesterday) && (checkOperator <= (int)DateOperator.Today))); // yesterday, today
                 }
             }
 

@@ -101,9 +101,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
 			fnstr = GlobalFunctions.SubstituteWithSwitchIdentity (wr, str);
 
-			bool iteratePath = (string.Compare(fnstr, "TRUE", true) == 0);
+			bool showIcon = (string.Compare(fnstr, "TRUE", true) == 0);
 
-			if (!iteratePath)
+			if (!showIcon)
 				return "";
 
 			WebUser wu						= columnFolder.User;

@@ -312,7 +312,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                         // many times per request.
                         if (selectedIndex != relativeIndex)
                         {
-                            this.selectedIndex = selectedIndex = relativeIndex;
+                            selectedIndex = relativeIndex;
                             base.SelectedIndex = selectedIndex;
                         }
                     }
@@ -343,7 +343,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                             {
                                 int recID = rfs.GetRecId(index);
                                 _listElement.set_Focus(recID);
-                                this.LastSelectedIndex = (base.SelectedIndex);
+                                this.LastSelectedIndex = base.SelectedIndex;
                                 base.SelectedIndex = value;
                             }
                         }
@@ -411,10 +411,10 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
         // Adds an item to the selected items
         public void addSelectedItem(int absoluteIndex)
         {
-            int sel = getRecordId(absoluteIndex);
-            if (sel < 0)
+            int recId = getRecordId(absoluteIndex);
+            if (recId < 0)
                 return;
-            _listElement.SelectSet(sel);
+            _listElement.SelectSet(recId);
         }
 
         private int getRecordId(int absoluteIndex)
@@ -450,14 +450,14 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
         // Toggles the specified relative item in the list
         public void toggleSelectedItem(int index)
         {
-            int toggleIndex = -1;
+            int recId = -1;
             using (ReadFolderSelection rfs = this.getReadFolderSelection())
             {
                 int absindex = this.getAbsoluteIndex(index);
 
                 try
                 {
-                    toggleIndex = rfs.GetRecId(absindex);
+                    recId = rfs.GetRecId(absindex);
                 }
                 catch (Exception e)
                 {
@@ -469,14 +469,14 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
             }
 
-            if (toggleIndex == -1)
+            if (recId == -1)
                 return;
 
             IWebSelection sel = _listElement.get_Selected(_listElement);
-            int count = -1;
+            int position = -1;
             try
             {
-                count = sel.GetPosAtRecId(toggleIndex);
+                position = sel.GetPosAtRecId(recId);
             }
             catch (Exception e)
             {
@@ -486,14 +486,14 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                                 e);
             }
 
-            if (count == -1)
+            if (position == -1)
             {
                 // -1 as the position argument is passed to PutRecId for the insert.
-                sel.PutRecId(-1, toggleIndex);
+                sel.PutRecId(-1, recId);
             }
             else
             {
-                sel.RemoveRecId(toggleIndex);
+                sel.RemoveRecId(recId);
             }
         }
         #endregion
@@ -567,14 +567,14 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                 IWebRecord r = rfs.GetRecordAt(this.getAbsoluteIndex(this.SelectedIndex));
                 int recid = r.RecID;
 
-                IWebSelection hold = e.PreviousSelection;
-                int count = hold.Count;
+                IWebSelection previousSelection = e.PreviousSelection;
+                int count = previousSelection.Count;
 
                 bool found = false;
                 // Checks whether the clicked record was part of the selection before the click.
                 for (int i = 0; i < count; i++)
                 {
-                    if (hold.GetRecId(i) == recid)
+                    if (previousSelection.GetRecId(i) == recid)
                     {
                         found = true;
                         break;
@@ -586,15 +586,15 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                     int last = _listElement.LastActiveRecord == null ? -1 : _listElement.LastActiveRecord.RecID;
                     // The last active record cannot take the focus if it is the clicked record or
                     // if it is outside the previous selection.
-                    if (last == recid || ((last != -1) && hold.GetPosAtRecId(last) == -1))
+                    if (last == recid || ((last != -1) && previousSelection.GetPosAtRecId(last) == -1))
                         last = -1;
 
-                    if (last == -1 && hold.Count != 0)
+                    if (last == -1 && previousSelection.Count != 0)
                     {
                         IWebRecord wr = null;
                         try
                         {
-                            wr = hold.GetRecordAt(0);
+                            wr = previousSelection.GetRecordAt(0);
                         }
                         catch (Exception) { }
 
@@ -675,9 +675,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                 recid = r == null ? -1 : r.RecID;
             }
 
-            bool throughFilter = (e.PreviousSelection.GetPosAtRecId(recid) != -1);
+            bool wasSelected = (e.PreviousSelection.GetPosAtRecId(recid) != -1);
 
-            if (!throughFilter)
+            if (!wasSelected)
                 _listElement.Focus(recid);
 
             this.bindClientEvents(this.LastSelectedItem, false);
@@ -772,7 +772,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             if (type == ListItemType.Header)
             {
                 RenderablePage rPage = (RenderablePage)Page;
-                rPage.RegisterContextMenuClickScript(item, "filter");
+                rPage.RegisterContextMenuClickScript(item, SpecialMenu.FilterKey);
                 return;
             }
 
@@ -842,7 +842,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                     dt = data.DataSource as DataTable;
                 }
 
-                using (WriteFolderSelection rfs = _listElement.GetWriteFolderSelection())
+                using (WriteFolderSelection wfs = _listElement.GetWriteFolderSelection())
                 {
 
                     // Columns are column_0 to column_{n-1} as strings, plus a trailing long
@@ -867,7 +867,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
                     #region Paging
                     int pageSize = this.PageSize;
-                    int fullsize = rfs.Count;
+                    int fullsize = wfs.Count;
                     this.VirtualItemCount = fullsize;
                     int currentPage = this.CurrentPageIndex;
                     int firstVisibleRow = currentPage * pageSize;
@@ -906,14 +906,14 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                     {
                         try
                         {
-                            rfs.GetRecordAt(i);
+                            wfs.GetRecordAt(i);
                         }
                         catch (COMException)
                         {
                             dt = null;
                             removeDataFromCache();
-                            rfs.Remove(i);
-                            lastVisibleRow = Math.Min(rfs.Count, firstVisibleRow + pageSize);
+                            wfs.Remove(i);
+                            lastVisibleRow = Math.Min(wfs.Count, firstVisibleRow + pageSize);
                             i--;
                         }
                     }
@@ -931,7 +931,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                             dt.Rows.Add(row);
                             try
                             {
-                                r = rfs.GetRecordAt(i);
+                                r = wfs.GetRecordAt(i);
                             }
                             catch (COMException)
                             {
@@ -972,8 +972,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
                 if (this.ItemClientEvents.ContainsKey("onKeyUp"))
                 {
-                    Dictionary<string, string> clientEvents = this.ItemClientEvents;
-                    clientEvents["onKeyUp"] = clientEvents["onKeyUp"] + "releaseKey();";
+                    this.ItemClientEvents["onKeyUp"] += "releaseKey();";
                 }
                 else
                 {
@@ -1012,7 +1011,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                 case Application.ListElement.Field.AttributeType.FIELDTYPE_PATTERN:
                 case Application.ListElement.Field.AttributeType.FIELDTYPE_STRING:
                     {
-                        return GlobalFunctions.substitute(((IField)field).getFieldValue(_listElement.Folder),
+                        return GlobalFunctions.substitute(field.getFieldValue(_listElement.Folder),
                                                             record,
                                                             _listElement.ParentFolder,
                                                             user);
@@ -1026,7 +1025,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                         object val = null;
                         try
                         {
-                            string dbname = GlobalFunctions.substitute(((IField)field).getFieldValue(_listElement.Folder),
+                            string dbname = GlobalFunctions.substitute(field.getFieldValue(_listElement.Folder),
                                                                         record,
                                                                         _listElement.ParentFolder,
                                                                         user);
@@ -1133,9 +1132,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                                     // The previous selection is cloned before SelectedIndex is
                                     // set, because setting it moves the focus and the control
                                     // handler compares against the selection as it was.
-                                    ControlClickArgs ccdg = new ControlClickArgs(this._listElement.get_Selected(_listElement).Clone());
+                                    ControlClickArgs controlClickArgs = new ControlClickArgs(this._listElement.get_Selected(_listElement).Clone());
                                     this.SelectedIndex = e.Item.ItemIndex;
-                                    this.OnControlIndexChanged(ccdg);
+                                    this.OnControlIndexChanged(controlClickArgs);
                                     return true;
                                 }
                             case "context":
@@ -1143,9 +1142,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
                                     // As for control click, the previous selection is taken before
                                     // the focus moves, so contextClicked can tell whether the
                                     // clicked record was already selected.
-                                    ContextClickArgs ccda = new ContextClickArgs(this._listElement.get_Selected(_listElement).Clone());
+                                    ContextClickArgs contextClickArgs = new ContextClickArgs(this._listElement.get_Selected(_listElement).Clone());
                                     this.SelectedIndex = e.Item.ItemIndex;
-                                    this.OnContextIndexChanged(ccda);
+                                    this.OnContextIndexChanged(contextClickArgs);
                                     return true;
                                 }
                             default:
@@ -1198,11 +1197,11 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
             this.Width = Unit.Pixel(allWidths);
 
-            ButtonColumn column2 = new ButtonColumn();
-            column2.CommandName = "Select";
-            column2.Visible = false;
+            ButtonColumn selectColumn = new ButtonColumn();
+            selectColumn.CommandName = "Select";
+            selectColumn.Visible = false;
 
-            this.Columns.Add(column2);
+            this.Columns.Add(selectColumn);
             this.ItemCreated += new DataGridItemEventHandler(createdItem);
         }
 
@@ -1383,9 +1382,9 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 
                     for (int i = 0; i < count; i++)
                     {
-                        int reorgIndex = selection.GetRecId(i);
-                        int lastSelectedIndex = rfs.GetPosAtRecId(reorgIndex);
-                        index = this.getRelativeIndex(lastSelectedIndex);
+                        int recId = selection.GetRecId(i);
+                        int position = rfs.GetPosAtRecId(recId);
+                        index = this.getRelativeIndex(position);
                         selectedIndices.Add(index);
                     }
 
@@ -1656,7 +1655,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             {
                 // Gives for example document.getElementById('id').style.height = 0; with the
                 // panel's client id in place of id.
-                string changeCriteriaSize = "document.getElementById('" + criteriaPanel.ClientID + "').style.height = " + "" + 0 + ";"; 
+                string changeCriteriaSize = "document.getElementById('" + criteriaPanel.ClientID + "').style.height = 0;";
                 this.Page.ClientScript.RegisterStartupScript(this.GetType(), "List_load", changeCriteriaSize, true);
             }
         }
@@ -1673,7 +1672,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             ImageButton imgButton = new ImageButton();
             imgButton.ImageUrl = Utils.getWebImageUrl("ExpandArrow_16.png", this.Page);
             imgButton.ID = "expandButton";
-            imgButton.AlternateText = ((ViewElement)_listElement).Folder.Substitute("#TxGUIW406");
+            imgButton.AlternateText = _listElement.Folder.Substitute("#TxGUIW406");
             _expandControl = imgButton;
             expandCell.Controls.Add(imgButton);
 
@@ -1780,12 +1779,12 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             #region Fill search buttons
             Button searchButton = new Button();
             searchButton.ID = "searchBtn";
-            searchButton.Text = ((ViewElement)_listElement).Folder.Substitute("#TxGUIW403");
+            searchButton.Text = _listElement.Folder.Substitute("#TxGUIW403");
             searchButton.Click += new EventHandler(searchButton_Click);
 
             Button clearButton = new Button();
             clearButton.ID = "clearBtn";
-            clearButton.Text = ((ViewElement)_listElement).Folder.Substitute("#TxGUIW404");
+            clearButton.Text = _listElement.Folder.Substitute("#TxGUIW404");
             clearButton.Click += new EventHandler(clearButton_Click);
 
             Panel searchButtons = new Panel();
@@ -1804,8 +1803,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             rightControlCell.CssClass = "rightSearching";
             if (_criteriaDropDown.Items.Count == 0)
             {
-                _criteriaDropDown.Items.Add(new ListItem(((ViewElement)_listElement).Folder.Substitute("#TxSRCH018"), "contains"));
-                _criteriaDropDown.Items.Add(new ListItem(((ViewElement)_listElement).Folder.Substitute("#TxSRCH020"), "starts"));
+                _criteriaDropDown.Items.Add(new ListItem(_listElement.Folder.Substitute("#TxSRCH018"), "contains"));
+                _criteriaDropDown.Items.Add(new ListItem(_listElement.Folder.Substitute("#TxSRCH020"), "starts"));
             }
 
             // On first load only, the list defaults from _isDefaultStartsWith. The first column
@@ -1849,7 +1848,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             }
 
             Label label = new Label();
-            label.Text = ((ViewElement)_listElement).Folder.Substitute("#TxGUIW405");
+            label.Text = _listElement.Folder.Substitute("#TxGUIW405");
             rightControlCell.Controls.Add(label);
 
             rightControlCell.Controls.Add(this._criteriaDropDown);
@@ -1997,8 +1996,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
             pagingRow.Cells.Add(leftPage);
 
             TableCell rightCell = new TableCell();
-            ControlCollection cs = table.Rows[table.Rows.Count - 1].Cells[0].Controls;
-            moveToPagingCell(cs, rightCell);
+            moveToPagingCell(table.Rows[table.Rows.Count - 1].Cells[0].Controls, rightCell);
             rightCell.CssClass = "rightPaging";
             pagingRow.Cells.Add(rightCell);
             pagingTable.Rows.Add(pagingRow);
@@ -2008,12 +2006,12 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
         private void fillDescriptionLabels(Label label)
         {
             String desc = String.Empty;
-            if (((ViewElement)_listElement).Folder != null)
+            if (_listElement.Folder != null)
             {
-                desc += ((ViewElement)_listElement).Folder.Title;
+                desc += _listElement.Folder.Title;
             }
             label.Text =
-            string.Format(GlobalFunctions.getText("#TxGUIW401", ((ViewElement)_listElement).Folder, false), desc, (CurrentPageIndex + 1).ToString(), PageCount.ToString());
+            string.Format(GlobalFunctions.getText("#TxGUIW401", _listElement.Folder, false), desc, (CurrentPageIndex + 1).ToString(), PageCount.ToString());
         }
 
 
@@ -2039,22 +2037,22 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
         private void ApplyFilterUI()
         {
             Table table = (Table)Controls[0];
-            DataGridItem itm1 = null;
+            DataGridItem pagerItem = null;
             if (this.PageCount <= 1)
             {
-                itm1 = new DataGridItem(0, -1, ListItemType.Pager);
-                TableCell cel = new TableCell();
-                cel.ColumnSpan = Columns.Count - 1;
-                itm1.Cells.Add(cel);
-                table.Rows.AddAt(0, itm1);
+                pagerItem = new DataGridItem(0, -1, ListItemType.Pager);
+                TableCell pagerCell = new TableCell();
+                pagerCell.ColumnSpan = Columns.Count - 1;
+                pagerItem.Cells.Add(pagerCell);
+                table.Rows.AddAt(0, pagerItem);
             }
 
-            if (itm1 == null)
+            if (pagerItem == null)
             {
-                itm1 = (DataGridItem)table.Rows[0];
+                pagerItem = (DataGridItem)table.Rows[0];
             }
 
-            embedSearchBar(itm1.Cells[0].Controls);
+            embedSearchBar(pagerItem.Cells[0].Controls);
 
 
             if (this.PageCount > 1)
@@ -2133,10 +2131,10 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
         /// </summary>
         private void sortGrid(object source, DataGridSortCommandEventArgs e)
         {
-            int i = Convert.ToInt32(e.SortExpression);
-            if (i < 0)
+            int fieldIndex = Convert.ToInt32(e.SortExpression);
+            if (fieldIndex < 0)
                 return;
-            CompassField field = _listElement.Fields[i];
+            CompassField field = _listElement.Fields[fieldIndex];
             string currentSortAttribute = GlobalFunctions.getFieldNameBySubVar(_listElement.Configuration.DBOrder);
 
             if (field.IsFilterable && (currentSortAttribute.Length > 0))

@@ -202,8 +202,8 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			{
 				// Also stores the newly substituted clause, so a second call after a change
 				// returns false.
-				return (String.Compare(SubstitutedWhere,
-							updateSubstitutedWhere()) == 0) ? false : true;
+				return String.Compare(SubstitutedWhere,
+							updateSubstitutedWhere()) != 0;
 			}
 		}
 		protected virtual void recreateFolderSelection()
@@ -293,7 +293,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			using(ReadFolderSelection selection = GetReadFolderSelection())
 			{
 				if(selection == null) return false;
-				return (selection.GetPosAtRecId(RecID) != -1) ? true : false;
+				return selection.GetPosAtRecId(RecID) != -1;
 			}
 		}
 		protected void removeFromInsert(int recordId)

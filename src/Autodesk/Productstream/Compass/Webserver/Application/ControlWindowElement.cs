@@ -152,7 +152,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			{
 				// Only writes when a record was given; a window opened with a view alone gets no
 				// modal marker.
-				parentRecord.SetValue(modalString, "0");
+				parentRecord.SetValue(modalString, modalStringValue0);
 			}
 		}
 
@@ -457,13 +457,13 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			// The menu type needs a public constructor taking exactly this runtime type; without
 			// one no menu is created and nothing signals it. The instance is expected to attach
 			// itself.
-			ConstructorInfo methodInfo = menuType.GetConstructor(new Type[] { GetType() });
-			if (null == methodInfo)
+			ConstructorInfo constructor = menuType.GetConstructor(new Type[] { GetType() });
+			if (null == constructor)
 			{
 				return;
 			}
 
-			methodInfo.Invoke(new object[] { this });
+			constructor.Invoke(new object[] { this });
 		}
 		#endregion
 
@@ -880,12 +880,12 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 				IWebSelection firstSelection = null;
 				IWebSelection secondSelection = null;
 
-				if (false == IsNull(firstWrapper))
+				if (!IsNull(firstWrapper))
 				{
 					firstSelection = firstWrapper.Selection;
 				}
 
-				if (false == IsNull(secondWrapper))
+				if (!IsNull(secondWrapper))
 				{
 					secondSelection = secondWrapper.Selection;
 				}
@@ -1216,23 +1216,23 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			}
 			// Fixed path: root child 1, its child 1, that node's active child, then its child 0. A
 			// null at any step returns null; indices that do not exist may surface as COM errors.
-			var compassWindowSelection = controlWindowView.get_Child(1);
-			if (null == compassWindowSelection)
+			var navigationContainer = controlWindowView.get_Child(1);
+			if (null == navigationContainer)
 			{
 				return null;
 			}
-			var changingViewSelection = compassWindowSelection.get_Child(1);
-			if (null == changingViewSelection)
+			var innerContainer = navigationContainer.get_Child(1);
+			if (null == innerContainer)
 			{
 				return null;
 			}
-			int activechild = changingViewSelection.ActiveChild;
-			var supportWindowSelection = changingViewSelection.get_Child(activechild);
-			if (null == supportWindowSelection)
+			int activechild = innerContainer.ActiveChild;
+			var activeView = innerContainer.get_Child(activechild);
+			if (null == activeView)
 			{
 				return null;
 			}
-			return supportWindowSelection.get_Child(0);
+			return activeView.get_Child(0);
 		}
 
 		public override void SelectInvert()

@@ -44,7 +44,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 
         public override int SelectedCount
         {
-            get { return 0;; }
+            get { return 0; }
         }
 
         public override string LastCreatedChildName

@@ -94,7 +94,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 
         protected override void setModalSymbol(bool isModal)
         {
-            this.SetValue(modalString, isModal ? "1" : "0");
+            this.SetValue(modalString, isModal ? modalStringValue1 : modalStringValue0);
         }
 
         public Compass2000Server.RecordBuffer ComRecord
@@ -759,7 +759,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         /// </summary>
         public IWebRecord CreateBuffer()
         {
-            return this as IWebRecord;
+            return this;
         }
 
         public void InvalidateCacheAtRecId(IWebViewBase pView, int RecID)

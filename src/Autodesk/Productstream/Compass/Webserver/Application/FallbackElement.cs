@@ -73,4 +73,4 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         }
         #endregion
     }
-};
+}

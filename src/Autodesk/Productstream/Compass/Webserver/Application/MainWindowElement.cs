@@ -71,7 +71,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 		protected override void OnDispose()
 		{
 			// Saved before base disposal, which clears RootView and parentRecord.
-			SafeLastFolder();
+			SaveLastRecord();
 			base.OnDispose();
 		}
 
@@ -107,7 +107,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			}
 			else
 			{
-				SafeLastFolder();
+				SaveLastRecord();
 			}
 		}
 
@@ -115,7 +115,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 
 		#region Save last record
 
-		public void SafeLastFolder()
+		public void SaveLastRecord()
 		{
 			// Saving is skipped until the stored record has been focused, so the stored value is
 			// not overwritten first.

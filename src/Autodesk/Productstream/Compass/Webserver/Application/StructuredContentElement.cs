@@ -363,15 +363,15 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         //called by doInsert
 		protected virtual bool insertUnderlying(Node parentNode, int recordId)
 		{
-			using (INodeEnumerator fas = new NodeEnumerator(this, parentNode))
+			using (INodeEnumerator enumerator = new NodeEnumerator(this, parentNode))
 			{
 				int count = 0;
 				//try to protect for other details some where down the tree
-				while (fas.MoveNext())
+				while (enumerator.MoveNext())
 				{
 					// The id is searched depth-first; if a deeper level places it, this level
 					// stops.
-					if (insertUnderlying(fas.CurrentNode, recordId))
+					if (insertUnderlying(enumerator.CurrentNode, recordId))
                         return true;
 					count++;
 				}

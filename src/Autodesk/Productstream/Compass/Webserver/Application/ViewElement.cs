@@ -77,13 +77,13 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             get
             {
                 IWebSelection selectParent = null;
-                IWebRecord ParentRecord = null;
+                IWebRecord parentRecord = null;
                 try
                 {
                     // Only the first record of the parent's focus is used as this view's parent
                     // record.
                     selectParent = this.Parent.get_Focus(this);
-                    ParentRecord = selectParent.GetRecordAt(0);
+                    parentRecord = selectParent.GetRecordAt(0);
                 }
                 catch (System.Exception)
                 {
@@ -94,12 +94,12 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
                     if (!_creatingParentBuffer)
                     {
                         _creatingParentBuffer = true;
-                        try { ParentRecord = this.Folder.CreateBuffer(); }
+                        try { parentRecord = this.Folder.CreateBuffer(); }
                         finally { _creatingParentBuffer = false; }
                     }
                     //create the buffer to make the system not fail
                 }
-                return ParentRecord;
+                return parentRecord;
             }
         }
 
@@ -440,7 +440,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             XmlNode node = this.ChildNodes.Item(Number);
             // Non-view child nodes read as null, and an out-of-range Number also yields null from
             // Item.
-            if (node != null && node is ViewElement)
+            if (node is ViewElement)
                 return (ViewElement)node;
             return null;
         }
@@ -707,8 +707,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
         /// </summary>
         public override string getWebStructureString(Stack<int> stack)
         {
-            XmlNode w = ActiveChildElement;
-            if (w == null)
+            if (ActiveChildElement == null)
             {
                 // -1 marks that no child is active at this level.
                 stack.Push(-1);

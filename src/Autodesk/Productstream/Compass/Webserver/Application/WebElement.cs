@@ -147,7 +147,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 		{}
 		
 		protected WebElement(string localname, WebUserApplication application) :
-			this(localname, (WebElement)application, false)
+			this(localname, application, false)
 		{}
 
 		
@@ -164,9 +164,9 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 			// The element must be appended first, because StructureId needs ParentNode.
 			parentElement.AppendChild(this);
 	        // Sets a default id. It might be necessary that controls will need to reset this id themselves.
-	        XmlAttribute idAttr = Attributes["id"];
+	        XmlAttribute idAttr = Attributes[StructureDefines.IdAttribute];
 	        if (idAttr == null) {
-	          idAttr = parentElement.OwnerDocument.CreateAttribute("id");
+	          idAttr = parentElement.OwnerDocument.CreateAttribute(StructureDefines.IdAttribute);
 	          Attributes.Append(idAttr);
 	        }
 	        // An id that is already present and non-empty is kept.
@@ -234,8 +234,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
 		#region Internal designpattern helpers
 		
 		protected void _callFunction(WebUserApplication application, Delegate methodDelegate, params object[] parameters) {
-			InteropCaller caller = new InteropCaller(application);
-			caller.Execute(this, methodDelegate, parameters);
+			new InteropCaller(application).Execute(this, methodDelegate, parameters);
 		}
 		
 		#endregion
@@ -255,8 +254,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application
             {
                 // Only element siblings are counted, so the position is zero-based and ignores
                 // text nodes.
-                XmlNodeList n = SelectNodes("preceding-sibling::*");
-                return n.Count;
+                return SelectNodes("preceding-sibling::*").Count;
             }
         }
 		

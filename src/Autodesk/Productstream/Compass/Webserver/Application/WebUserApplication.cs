@@ -940,7 +940,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application {
             List<Assembly> list = new List<Assembly>(assemblies.Length + bcompassassemblies.Count);
             list.AddRange(assemblies);
             foreach (KeyValuePair<string, bool> queueassembly in bcompassassemblies) {
-                if (queueassembly.Value == false) {
+                if (!queueassembly.Value) {
                     AssemblyName name = new AssemblyName();
                     name.Name = queueassembly.Key;
                     // Loads by simple name only. A file that does not load is logged and left
@@ -1102,9 +1102,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Application {
 
         public ViewElement createViewElement(WebElement parentElement,
             WebView webView) {
-            WebElement retValue =
-                createWebElement(parentElement, webView);
-            return retValue as ViewElement;
+            return createWebElement(parentElement, webView) as ViewElement;
         }
 
         /// <summary>

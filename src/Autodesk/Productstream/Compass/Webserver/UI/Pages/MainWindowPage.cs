@@ -25,7 +25,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         }
         protected override void closeWindow(object sender, EventArgs e)
         {
-            ((MainWindowElement)this.WebElement).SafeLastFolder();
+            ((MainWindowElement)this.WebElement).SaveLastRecord();
             // Startup and unload scripts are cleared so only the close script runs and no unload
             // post follows.
             this.ClearStartupScripts();

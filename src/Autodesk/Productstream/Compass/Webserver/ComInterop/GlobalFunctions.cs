@@ -46,8 +46,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		/// <returns>True if a new entry was created, otherwise false.</returns>
 		public static bool fillListControl(ListControl list, IWebFolder folder, string listName, string selectedValue)
 		{
-            bool newEntry = false;
-			newEntry = internalFillListControl(list, folder, listName);
+            bool newEntry = internalFillListControl(list, folder, listName);
 	
 			if (selectedValue != null) 
 			{
@@ -115,8 +114,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
         public static bool fillEditableListControl(ListControl list, IWebFolder folder, string listName, string selectedValue)
         {
-            bool newEntry = false;
-            newEntry = internalFillListControl(list, folder, listName);
+            bool newEntry = internalFillListControl(list, folder, listName);
 
                 // Unlike fillListControl, the selection is set even when selectedValue is null.
                 list.SelectedValue = selectedValue;
@@ -152,7 +150,6 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			}
 
 			string[] listToSearch = getList(folder, listName);
-			listToSearch.GetEnumerator();
 			foreach (string tmpName in listToSearch) 
 			{
 				string description;
@@ -364,14 +361,14 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			// A new helper COM object is created per call; null arguments are passed through as
 			// null COM references.
 			CompassHelper helper = new CompassHelperClass();
-			return helper.SubstituteComplete((CompassUser) (user == null ? null : user.User), folder == null ? null : folder.ComFolder,
+			return helper.SubstituteComplete(user == null ? null : user.User, folder == null ? null : folder.ComFolder,
 				record == null ? null : record.ComRecord, stringToSubstitue);
 		}
 
 		public static string SubstituteComplete_DBSpec(string stringToSubstitue, IWebRecord recordBuffer, IWebFolder folder, WebUser user)
 		{
 			CompassHelper helper = new CompassHelperClass();
-			return helper.SubstituteComplete_DBSpec((CompassUser) (user == null ? null : user.User), folder == null ? null : folder.ComFolder, recordBuffer == null ? null : recordBuffer.ComRecord, stringToSubstitue);
+			return helper.SubstituteComplete_DBSpec(user == null ? null : user.User, folder == null ? null : folder.ComFolder, recordBuffer == null ? null : recordBuffer.ComRecord, stringToSubstitue);
 		}
 
 		public static string SkipSpace(string strIn)
@@ -388,8 +385,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		public static string GetNextVArg(ref string strIn)
 		{
 			CompassHelper helper = new CompassHelperClass();
-			string strOut = helper.getnextVarg(ref strIn);
-			return strOut;
+			return helper.getnextVarg(ref strIn);
 		}
 
 		/// <summary>
@@ -422,9 +418,8 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 					return string.Compare(user.Substitute("#(==" + stringToValidate + ")"), "TRUE", true) == 0;
 				}
 			}
-			catch (COMException exception)
+			catch (COMException)
 			{
-                string message = exception.Message;
             }
 			// Reached both after a COM failure and when record, folder and user are all null.
 			throw new ProcessingFailedException();
@@ -463,7 +458,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			} 
 			catch (Exception exception) 
 			{
-				logError(user, string.Format("Selection caches could not be cleared due to {0}:\n{1}", exception.Message, exception.StackTrace), 4);
+				logError(user, string.Format("Selection caches could not be cleared due to {0}:\n{1}", exception.Message, exception.StackTrace), TraceLevel.Warning);
 				return false;
 			}
 			return true;

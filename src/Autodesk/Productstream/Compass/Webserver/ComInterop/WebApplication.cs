@@ -29,7 +29,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		/// </summary>
 		/// <param name="application"></param>
 		public WebApplication( Compass2000Server.CompassApplication application)
-			: base((object)application,null)
+			: base(application,null)
 		{
 			// The cast throws InvalidCastException if the passed object is not a
 			// CompassApplicationClass, so only that concrete class can be wrapped.

@@ -180,13 +180,13 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
         public WebConfigurationComponentIterator GetSuperIterator()
         {
-            IConfigurationComponentIterator disten = Component.GetSuperIterator();
+            IConfigurationComponentIterator iterator = Component.GetSuperIterator();
 
-            if (disten != null)
+            if (iterator != null)
             {
                 // Each iterator getter returns null when the server returns no iterator, rather
                 // than an empty iterator.
-                return new WebConfigurationComponentIterator(disten, _application);
+                return new WebConfigurationComponentIterator(iterator, _application);
             }
             else
             {
@@ -196,11 +196,11 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
         public WebConfigurationComponentIterator GetComponentIterator(bool bIgnoreSuper)
         {
-            IConfigurationComponentIterator distil = Component.GetComponentIterator(bIgnoreSuper);
+            IConfigurationComponentIterator iterator = Component.GetComponentIterator(bIgnoreSuper);
 
-            if (distil != null)
+            if (iterator != null)
             {
-                return new WebConfigurationComponentIterator(distil, _application);
+                return new WebConfigurationComponentIterator(iterator, _application);
             }
             else
             {
@@ -211,11 +211,11 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
         public WebConfigurationAttributeIterator GetAttributeIterator(bool bIgnoreSuper)
         {
-            IConfigurationAttributeIterator dialog = Component.GetAttributeIterator(bIgnoreSuper);
+            IConfigurationAttributeIterator iterator = Component.GetAttributeIterator(bIgnoreSuper);
 
-            if (dialog != null)
+            if (iterator != null)
             {
-                return new WebConfigurationAttributeIterator(dialog, _application);
+                return new WebConfigurationAttributeIterator(iterator, _application);
             }
             else
             {
@@ -268,11 +268,11 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
         public WebConfigurationComponentIterator GetSubIterator()
         {
-            IConfigurationComponentIterator distributor = Component.GetSubIterator();
+            IConfigurationComponentIterator iterator = Component.GetSubIterator();
 
-            if (distributor != null)
+            if (iterator != null)
             {
-                return new WebConfigurationComponentIterator(distributor, _application);
+                return new WebConfigurationComponentIterator(iterator, _application);
             }
             else
             {

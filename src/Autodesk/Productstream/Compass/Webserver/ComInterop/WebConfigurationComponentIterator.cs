@@ -96,8 +96,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		{
 			get 
 			{
-				Compass2000Server.IConfigurationComponent component = null;
-				component = this.Iterator.Component;
+				Compass2000Server.IConfigurationComponent component = this.Iterator.Component;
 				// A null component is returned as null, not wrapped, so callers can test the
 				// result directly.
 				if( component != null)

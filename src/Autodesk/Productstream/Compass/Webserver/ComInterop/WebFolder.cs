@@ -349,8 +349,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
         public IWebRecord GetRecordAtRecId(int RecID)
         {
-            RecordBuffer buffer = this.Folder.GetRecordAtRecId(RecID);
-            return this._application.Types.GetRecord(buffer);
+            return this._application.Types.GetRecord(this.Folder.GetRecordAtRecId(RecID));
         }
 
         public string GetTextListFromID(string ID, out int pSelectedItem)
@@ -389,8 +388,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
        public IWebRecord CreateBuffer()
         {
-            RecordBuffer buffer = this.Folder.CreateBuffer();
-            return this._application.Types.GetRecord(buffer);
+            return this._application.Types.GetRecord(this.Folder.CreateBuffer());
         }
 
         public string DBTableName
@@ -493,8 +491,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
         public IWebSelection CreateSelection()
         {
-            CompassSelection selection = this.Folder.CreateSelection();
-            return this._application.Types.GetSelection(selection);
+            return this._application.Types.GetSelection(this.Folder.CreateSelection());
         }
 
         public WebConfigurationComponent GetConfiguration(CONFIGTYPE Type)

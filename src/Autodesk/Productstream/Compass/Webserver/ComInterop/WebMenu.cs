@@ -191,9 +191,9 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			get
 			{
 				Compass2000Server.IMenu compassNext = Menu.Next;
-				// The next item is wrapped through Types, like SubMenu, and the result is cast to
-				// IWebMenu. HasNext reports whether there is a following item.
-				return (IWebMenu)_application.Types.GetMenu(compassNext); //Causes compiler to use different overload
+				// The next item is wrapped through Types, like SubMenu. HasNext reports whether there
+				// is a following item.
+				return _application.Types.GetMenu(compassNext); //Causes compiler to use different overload
 			}
 		}
 

@@ -97,8 +97,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
             {
                 if (this._folder == null)
                 {
-                    CompassFolder folder = this.RecordBuffer.Folder;
-                    this._folder = this._application.Types.GetFolder(folder);
+                    this._folder = this._application.Types.GetFolder(this.RecordBuffer.Folder);
                 }
                 return this._folder;
             }
@@ -199,8 +198,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
         public IWebRecord Duplicate()
         {
-            RecordBuffer record = this.RecordBuffer.Duplicate();
-            return this._application.Types.GetRecord(record);
+            return this._application.Types.GetRecord(this.RecordBuffer.Duplicate());
         }
 
         public int ElementRights

@@ -106,9 +106,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 		/// </summary>
 		public IWebSelection Clone()
 		{
-			CompassSelection s = Selection.Clone();
-			IWebSelection r = this._application.Types.GetSelection(s);
-			return r;
+			return this._application.Types.GetSelection(Selection.Clone());
 		}
 
 		public int GetPosAtRecId(int RecID)
@@ -157,8 +155,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
 		public IWebRecord GetRecordAtRecId(int RecID)
 		{
-			RecordBuffer r = Selection.GetRecordAtRecId(RecID);
-			return this._application.Types.GetRecord(r);
+			return this._application.Types.GetRecord(Selection.GetRecordAtRecId(RecID));
 
 		}
 
@@ -178,8 +175,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			{
                 if (_folder == null)
 				{
-					CompassFolder folder = Selection.Folder;
-                    _folder = this._application.Types.GetFolder(folder);
+                    _folder = this._application.Types.GetFolder(Selection.Folder);
 				}
                 return _folder;
 			}
@@ -260,11 +256,11 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			}
 			
             System.Web.HttpContext context = System.Web.HttpContext.Current;
-			TraceStackPermission pValidator = new TraceStackPermission();
+			TraceStackPermission permission = new TraceStackPermission();
 			try
 			{
 				// The assert is reverted in finally, so it never outlives this call.
-				pValidator.Assert();
+				permission.Assert();
 				// Reading Folder here may create and cache the folder wrapper.
 				using (ITracer tracer = _application.Tracer.BeginTrace(GetType().Name, "DoUpdate On " + Folder.Name, context == null? null : context.Trace))
 				{

@@ -184,7 +184,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 				return this.lastDatasyncTime.AddMilliseconds(this.TaskInterval).CompareTo(System.DateTime.Now) < 0;
 			}
 			// Only false has an effect, stamping the current time; assigning true is ignored.
-			set { if ( value == false ) this.lastDatasyncTime = DateTime.Now; }
+			set { if ( !value ) this.lastDatasyncTime = DateTime.Now; }
 		}
 
 		public static WebUser Find(HttpSessionState session)
@@ -202,7 +202,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 						break;
 					}
 
-				if (found == true)
+				if (found)
 					return session[WebUserDictionaryString] as WebUser;
 			}
 
@@ -266,7 +266,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			{
 				if (TemporaryDirectory != null
 						&& TemporaryDirectory.Length > 0
-						&& System.IO.Directory.Exists(TemporaryDirectory) == true)
+						&& System.IO.Directory.Exists(TemporaryDirectory))
 				{	Utils.deleteDirectory(TemporaryDirectory);	}
 				// Cleared so the directory is not deleted again.
 				TemporaryDirectory = null;
@@ -586,14 +586,14 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 			{
 				try
 				{
-					string tmp = arguments.Arguments;
+					string remaining = arguments.Arguments;
 					Compass2000Server.CompassHelper helper = new Compass2000Server.CompassHelperClass(); 
 					// The first argument is the mode, and every occurrence of it is removed from
 					// the remainder before the numeric id is read. Any parse or lookup failure
 					// returns 0.
-					string modStr   = helper.getnextarg(ref tmp);
-					tmp = tmp.Replace(modStr, string.Empty);
-					string  idStr   = helper.getnextarg(ref tmp);
+					string modStr   = helper.getnextarg(ref remaining);
+					remaining = remaining.Replace(modStr, string.Empty);
+					string  idStr   = helper.getnextarg(ref remaining);
 					int id     = Convert.ToInt32(idStr);
 
 
@@ -689,7 +689,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 
                     if (retVal >= 0)
                     {
-                        MessageBoxDefines messageType = (MessageBoxDefines)(MessageBoxDefines.MBI_RETRY | MessageBoxDefines.MB_OK);
+                        MessageBoxDefines messageType = MessageBoxDefines.MBI_RETRY | MessageBoxDefines.MB_OK;
 
                         // A fourth element carries a message from the dialog instead of passwords.
                         // It is shown and the dialog reopens.
@@ -882,7 +882,7 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 							else
 								Page.WindowClose(element.Window, "layer");
 							
-							if (element.Window.IsModal == true)
+							if (element.Window.IsModal)
 								element.Window.IsCloseOwing = true;
 							element.Window.Dispose();
 						}

@@ -41,7 +41,6 @@ namespace Autodesk.Productstream.Compass.Webserver.ComInterop
 				}
 			}
 
-            _application = application;
             webReference = webObject;
 		}
 

@@ -56,7 +56,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Dialog {
             //FramesetPage does not work with XHTML :-( 
             LiteralControl doc = new LiteralControl();
             // Dialogs use an HTML 4.01 Transitional doctype in place of the base page's doctype.
-            doc.Text = "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.01 Transitional//EN\" \"http://www.w3.org/TR/html4/loose.dtd\">";
+            doc.Text = DocTypes.Transitional;
             control.Controls.Add(doc);
         }
 		
@@ -133,12 +133,12 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Dialog {
 
         protected virtual void createBodyStart(HtmlBody control) { }//inherited classes may overwrite.
         protected virtual void createBodyContent(Control control){//inherited classes may overwrite.
-            string dws=GetCloseEventDisableScript();
-            if(dws!=null && dws.Length>0){
+            string disableScript=GetCloseEventDisableScript();
+            if(disableScript!=null && disableScript.Length>0){
                 // The submit handler runs the close-event-disable script, shows a wait cursor and
                 // cancels the submit when a control click was already in progress, preventing
                 // double submits.
-                pageForm.Attributes["onSubmit"] = "var clickedState=controlClicked;"+dws+"if(this.style!=null)this.style.cursor='wait';return !clickedState;";
+                pageForm.Attributes["onSubmit"] = "var clickedState=controlClicked;"+disableScript+"if(this.style!=null)this.style.cursor='wait';return !clickedState;";
 				//IE8 often logs "Action Canceled" errors, seems to happen only when the onSubmit event is caught in javascript through jquery
 				//So using the older method of catching onSubmit instead.
 				//See http://support.microsoft.com/default.aspx?kbid=927917

@@ -91,7 +91,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         {
             get
             {
-                return "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.01 Transitional//EN\" \"http://www.w3.org/TR/html4/loose.dtd\">";
+                return DocTypes.Transitional;
             }
         }
         protected override void createDocType(Control control)

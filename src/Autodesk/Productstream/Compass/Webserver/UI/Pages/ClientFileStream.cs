@@ -5,6 +5,7 @@ using System.Web;
 
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
 using Autodesk.Productstream.Compass.Webserver.Application;
+using Autodesk.Productstream.Compass.Webserver.Request;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 {
@@ -255,8 +256,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 						if (_fileNames.Count > 1 || sourceFiles.Length > 1 || hasSourcePath || hasAdditionalFile)
 						{
 							string zipFile = hasDocStructExport ? _docStructExport + ".zip" : "";
-							bool hasExt = hasDocStructExport;
-							zipstream = createZipOutputStream(zipFile, hasExt, 5,out returnValue,out downloadfile);
+							zipstream = createZipOutputStream(zipFile, hasDocStructExport, 5,out returnValue,out downloadfile);
 							
 							if (returnValue == Values.Successfull)
 							{
@@ -559,7 +559,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
             file = HttpUtility.UrlEncode(file);
 
-            documentUrl = page.ResolveClientUrl(String.Format("download.aspx?{0}={1}&{2}={3}", "file", file, "alias", HttpUtility.UrlEncode(fileName)));
+            documentUrl = page.ResolveClientUrl(String.Format("download.aspx?{0}={1}&{2}={3}", RequestDefines.File, file, RequestDefines.Alias, HttpUtility.UrlEncode(fileName)));
 
             page.AddFrameLoad(page.WebElement.Window, documentUrl, "filedownload" + getUniqueId());
         }

@@ -5,6 +5,7 @@ using Autodesk.Productstream.Compass.Webserver.Application;
 using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
 using Autodesk.Productstream.Compass.Webserver.ComInterop;
 using Autodesk.Productstream.Compass.Webserver.UI.WebControls;
+using Autodesk.Productstream.Compass.Webserver.Request;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 {
@@ -45,7 +46,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                 // sends the pending refreshes to the browser.
                 if (System.String.Compare("F5", key, true) == 0)
                 {
-                    ((ControlWindowElement)(object)this.windowElement).CallFunction("m_Refresh_All");
+                    ((ControlWindowElement)this.windowElement).CallFunction("m_Refresh_All");
                     Utils.processPendingRefreshs(this.windowElement, this.windowElement.Application);
                 }
             }
@@ -112,7 +113,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
             frame.Name = frame.ID = element.StructureId + "---0";
             frame.Width = Unit.Percentage(100);
             frame.Height = Unit.Percentage(100);
-            frame.Source = ResolveClientUrl(String.Format("controlframe.aspx?{0}={1}", "stid", element.StructureId));
+            frame.Source = ResolveClientUrl(String.Format("controlframe.aspx?{0}={1}", RequestDefines.StructureId, element.StructureId));
             element.RefreshNeeded = false;
             this.pageFrameset.Controls.Add(frame);
         }

@@ -34,7 +34,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
       {
          Literal lit = new Literal();
 
-         lit.Text = @"<!DOCTYPE HTML PUBLIC ""-//W3C//DTD HTML 4.01 Frameset//EN"" ""http://www.w3.org/TR/html4/frameset.dtd"">";
+         lit.Text = DocTypes.Frameset;
 
          control.Controls.Add(lit);
       }

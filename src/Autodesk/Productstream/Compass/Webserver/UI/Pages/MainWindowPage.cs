@@ -20,8 +20,8 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         #region page events
         public static void create(WebUserApplication application, WebView View)
         {
-            // The element is only created here; nothing uses the local afterward.
-            MainWindowElement mainElement = new MainWindowElement(null, application, View, null);
+            // The element is only created here; its constructor adds it to the application.
+            new MainWindowElement(null, application, View, null);
         }
         protected override void closeWindow(object sender, EventArgs e)
         {

@@ -14,6 +14,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
    using Autodesk.Productstream.Compass.Webserver.Application;
    using Autodesk.Productstream.Compass.Webserver.Configuration.WebViews;
    using Autodesk.Productstream.Compass.Webserver.UI.WebControls;
+   using Autodesk.Productstream.Compass.Webserver.Request;
    using System.Web;
 
    /// <summary>
@@ -768,7 +769,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
       protected string getElementRequestLocation(WebElement element)
       {
             return ResolveClientUrl(
-                string.Format("{0}?{1}={2}", getPagePath(element.PageName), "stid", element.StructureId));
+                string.Format("{0}?{1}={2}", getPagePath(element.PageName), RequestDefines.StructureId, element.StructureId));
       }
 
       /// <summary>
@@ -1232,8 +1233,6 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 
       private string getContextMenuClickScript(int recordid, bool isLoad)
       {
-         string script = string.Empty;
-
          string menuName = null;
 
          if (ViewElement == null)

@@ -113,7 +113,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                 String full_logopath;
 
                 full_logopath = Server.MapPath(imagePath + Llogofilename);
-                if (System.IO.File.Exists(full_logopath) == true)
+                if (System.IO.File.Exists(full_logopath))
                 {
                     logofilename = Convert.ToString("<img src='" + imagePath + Llogofilename + "' border=0>");
                 }
@@ -134,7 +134,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
                 String full_addimage;
 
                 full_addimage = Server.MapPath(imagePath + Ladditionalimage);
-                if (System.IO.File.Exists(full_addimage) == true)
+                if (System.IO.File.Exists(full_addimage))
                 {
                     additionalimage = Convert.ToString("<img src='" + imagePath + Ladditionalimage + "' border=0>");
                 }

@@ -5,6 +5,7 @@ using System.Web.SessionState;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Autodesk.Productstream.Compass.Webserver.UI.WebControls;
+using Autodesk.Productstream.Compass.Webserver.Request;
 
 namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
 {
@@ -89,7 +90,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.Pages
         {
             string javascriptUrl = ResolveClientUrl(String.Format("{0}?{1}={2}&closeWindow=true",
                                                                   getPagePath(WebElement.PageName),
-                                                                  "stid", WebElement.StructureId));
+                                                                  RequestDefines.StructureId, WebElement.StructureId));
             return String.Format("var closingWindow = window.open('{0}','closingWindow','width=100,height=100');" +
                                  "closingWindow.opener = opener;",
                                  javascriptUrl);

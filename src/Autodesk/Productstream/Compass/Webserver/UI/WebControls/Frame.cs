@@ -52,7 +52,7 @@ namespace Autodesk.Productstream.Compass.Webserver.UI.WebControls
 			Attributes["name"] = Name;
 			// The id takes the name, so two frames with the same Name get duplicate ids.
 			Attributes["id"] = Name;
-			Attributes["scrolling"] = frameHasScrolling.ToString();
+			Attributes["scrolling"] = frameHasScrolling;
 			// One margin value is used for both width and height, and nothing is emitted until
 			// MarginWidth is set.
 			if (margin != null)

@@ -40,9 +40,9 @@ namespace Autodesk.Productstream.Compass
         }
 
         /// <summary>
-        /// getAssemblyLastAccessDate
+        /// getAssemblyLastWriteDate
         /// </summary>
-        public static string getAssemblyLastAccessDate(WebUser cmpUser)
+        public static string getAssemblyLastWriteDate(WebUser cmpUser)
         {
             string name = Assembly.GetExecutingAssembly().CodeBase;
             name = Regex.Replace(name, "file:///", "");

@@ -17,7 +17,7 @@ namespace Autodesk.Productstream.Compass.Threading {
 			try {
 				// A timeout of -1 waits indefinitely; an ApplicationException leaves the lock
 				// unsuccessful so Remove does nothing.
-				rwLock.AcquireReaderLock( -1 );
+				rwLock.AcquireReaderLock( Timeout.Infinite );
 				_success = true;
 			}
 			catch( ApplicationException ) {
@@ -77,7 +77,7 @@ namespace Autodesk.Productstream.Compass.Threading {
 			// back to reader or to release fully.
 			if( _isUpgrade = rwLock.IsReaderLockHeld ) {
 				try {
-					_cookie = rwLock.UpgradeToWriterLock( -1 );
+					_cookie = rwLock.UpgradeToWriterLock( Timeout.Infinite );
 					_success = true;
 				}
 				catch( ApplicationException ) {
@@ -86,7 +86,7 @@ namespace Autodesk.Productstream.Compass.Threading {
 			}
 			else {
 				try {
-					rwLock.AcquireWriterLock( -1 );
+					rwLock.AcquireWriterLock( Timeout.Infinite );
 					_success = true;
 				}
 				catch( ApplicationException ) {

@@ -50,7 +50,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		/// A negative height is the character height in pixels at 96 dpi.
 		/// </summary>
 		public Font ToFont() {
-			FontStyle style = (lfWeight >= 700 ? FontStyle.Bold : FontStyle.Regular)
+			FontStyle style = (lfWeight >= ComInterop.FontDefines.FW_BOLD ? FontStyle.Bold : FontStyle.Regular)
 				| (lfItalic != 0 ? FontStyle.Italic : 0) | (lfUnderline != 0 ? FontStyle.Underline : 0)
 				| (lfStrikeOut != 0 ? FontStyle.Strikeout : 0);
 			float size = Math.Abs(lfHeight) * 72f / 96f;

@@ -141,14 +141,14 @@ namespace Autodesk.Productstream.Compass.Webserver
                 }
 
                 // if already ? is inside the url, do not add additional, otherwise, add it
-                string st = "?";
-                if (url.IndexOf(st) != -1)
+                string separator = "?";
+                if (url.IndexOf(separator) != -1)
                 {
-                    st = "&";
+                    separator = "&";
                 }
 
                 // generate the new url with the last URL parameter set
-                string new_url = url + st + "lang=" + node.Name;
+                string new_url = url + separator + "lang=" + node.Name;
 
                 descriptionAttribute = node.Attributes["description"];
 
@@ -297,10 +297,10 @@ namespace Autodesk.Productstream.Compass.Webserver
             try
             {
                 string xyOffsetValue = dummyinput.Value;
-                string[] tmp = xyOffsetValue.Split('_');
+                string[] offsets = xyOffsetValue.Split('_');
 
-                webUser.XOffset = Convert.ToInt32(tmp[0]);
-                webUser.YOffset = Convert.ToInt32(tmp[1]);
+                webUser.XOffset = Convert.ToInt32(offsets[0]);
+                webUser.YOffset = Convert.ToInt32(offsets[1]);
 
                 // set language information
                 CultureInfo culture = null;

@@ -16,16 +16,16 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		/// With no stid in the query string, the frame loads webpage.aspx with no query.
 		/// </summary>
 		protected void Page_Load(object sender, System.EventArgs e) {
-			String AllotePage = "webpages/webpage.aspx";
+			String frameUrl = "webpages/webpage.aspx";
 
 			if (Request.QueryString["stid"] != null)
 			{
 				// generate Select Tree Page URL
-				AllotePage += "?stid=" + Request.QueryString["stid"];
+				frameUrl += "?stid=" + Request.QueryString["stid"];
 			}
 
 			// The relative src resolves against this page's URL.
-			webpageFrame.Attributes["src"] = AllotePage;
+			webpageFrame.Attributes["src"] = frameUrl;
 		}
 
 		#region Web Form Designer generated code

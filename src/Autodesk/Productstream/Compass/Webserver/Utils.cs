@@ -149,8 +149,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 			using (Bitmap objBitmap = new Bitmap(1, 1))
 			using (System.Drawing.Graphics objGraphics = System.Drawing.Graphics.FromImage(objBitmap))
 			using (Font objFont = new Font("Tahoma", 8, FontStyle.Bold, GraphicsUnit.Point)) {
-				SizeF stringSize = new SizeF();
-				stringSize = objGraphics.MeasureString(str, objFont);
+				SizeF stringSize = objGraphics.MeasureString(str, objFont);
 				return (int)stringSize.Width;
 			}
 		}
@@ -159,8 +158,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		public static int GetTextWidth(string str, Font font) {
 			using (Bitmap bmp = new Bitmap(1, 1))
 			using (System.Drawing.Graphics gph = System.Drawing.Graphics.FromImage(bmp)) {
-				SizeF strSize = new SizeF();
-				strSize = gph.MeasureString(str, font);
+				SizeF strSize = gph.MeasureString(str, font);
 				return (int)strSize.Width;
 			}
 		}
@@ -314,10 +312,10 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		/// </summary>
 		public static int getPaging(HttpRequest request, HttpSessionState session) {
 			int itemsOnPage = 10;
-			string cookieName = Autodesk.Productstream.Compass.Webserver.ComInterop.WebUser.Find(session).UserID + "itemsOnPage";
-			string sessionName = Convert.ToString(session.Contents[cookieName]);
+			string cookieName = Autodesk.Productstream.Compass.Webserver.ComInterop.WebUser.Find(session).UserID + Autodesk.Productstream.Compass.Webserver.UI.Pages.PagingDefines.itemsOnPage;
+			string sessionValue = Convert.ToString(session.Contents[cookieName]);
 
-			if (sessionName == null || sessionName == string.Empty) {
+			if (sessionValue == null || sessionValue == string.Empty) {
 				HttpCookie itemCookie = request.Cookies[cookieName];
 				if (itemCookie == null) {
 					/* default items on page for new users: */
@@ -342,7 +340,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 				// and Convert.ToString reads both forms the same way.
 				session.Contents.Add(cookieName, itemsOnPage);
 
-			} else { /* sessionName != null */
+			} else { /* sessionValue != null */
 
 				HttpCookie cookie = request.Cookies[cookieName];
 				if (cookie == null) {
@@ -352,7 +350,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 					request.Cookies.Add(cookie);
 				}
 
-				itemsOnPage = Convert.ToInt32(sessionName);
+				itemsOnPage = Convert.ToInt32(sessionValue);
 			}
 			return itemsOnPage;
 		}
@@ -427,7 +425,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 			HttpSessionState session = page.Session;
 
 			HttpCookie cookie = null;
-			string name = Autodesk.Productstream.Compass.Webserver.ComInterop.WebUser.Find(session).UserID + "itemsOnPage";
+			string name = Autodesk.Productstream.Compass.Webserver.ComInterop.WebUser.Find(session).UserID + Autodesk.Productstream.Compass.Webserver.UI.Pages.PagingDefines.itemsOnPage;
 
 			if ((cookie = response.Cookies[name]) != null) {
 				cookie.Value = itemsOnPage.ToString();
@@ -602,8 +600,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 
 				} catch (OutOfMemoryException ex) {
 
-					Exception ae = ex.GetBaseException();
-					Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, "GDI+ does not support image format in file " + sourceImagePath, ae);
+					Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, "GDI+ does not support image format in file " + sourceImagePath, ex.GetBaseException());
 					throw;
 				}
 
@@ -699,20 +696,20 @@ namespace Autodesk.Productstream.Compass.Webserver {
 					if (File.GetLastWriteTimeUtc(destinationPath).CompareTo(sourceChanged) < 0) {
 						try {
 							File.Delete(destinationPath);
-						} catch (UnauthorizedAccessException sceex) {
-							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", sceex.Message, sceex.StackTrace), 0);
-						} catch (PathTooLongException nre) {
-							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", nre.Message, nre.StackTrace));
-						} catch (DirectoryNotFoundException dnf) {
-							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", dnf.Message, dnf.StackTrace));
-						} catch (ArgumentNullException etcex) {
-							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", etcex.Message, etcex.StackTrace));
-						} catch (IOException etcex) {
-							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", etcex.Message, etcex.StackTrace));
-						} catch (ArgumentException etcex) {
-							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", etcex.Message, etcex.StackTrace));
-						} catch (NotSupportedException etcex) {
-							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", etcex.Message, etcex.StackTrace));
+						} catch (UnauthorizedAccessException ex) {
+							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", ex.Message, ex.StackTrace), 0);
+						} catch (PathTooLongException ex) {
+							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", ex.Message, ex.StackTrace));
+						} catch (DirectoryNotFoundException ex) {
+							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", ex.Message, ex.StackTrace));
+						} catch (ArgumentNullException ex) {
+							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", ex.Message, ex.StackTrace));
+						} catch (IOException ex) {
+							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", ex.Message, ex.StackTrace));
+						} catch (ArgumentException ex) {
+							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", ex.Message, ex.StackTrace));
+						} catch (NotSupportedException ex) {
+							Autodesk.Productstream.Compass.Webserver.ComInterop.GlobalFunctions.logError(user, String.Format("Could not delete old image due to {0}:\n{1}", ex.Message, ex.StackTrace));
 						}
 					}
 				}
@@ -788,9 +785,9 @@ namespace Autodesk.Productstream.Compass.Webserver {
 			}
 			System.Drawing.Color returnColor;
 			if ((compassColor.Length > 0) && (string.Compare(compassColor, "%PARENT", true) != 0)) {
-				string[] dummy = compassColor.Split(new char[] { ',' });
+				string[] rgb = compassColor.Split(new char[] { ',' });
 				try {
-					returnColor = System.Drawing.Color.FromArgb(Convert.ToInt32(dummy[0]), Convert.ToInt32(dummy[1]), Convert.ToInt32(dummy[2]));
+					returnColor = System.Drawing.Color.FromArgb(Convert.ToInt32(rgb[0]), Convert.ToInt32(rgb[1]), Convert.ToInt32(rgb[2]));
 				} catch {
 					returnColor = System.Drawing.Color.Empty;
 				}
@@ -886,9 +883,9 @@ namespace Autodesk.Productstream.Compass.Webserver {
 
 		internal static string getMenuFontString() {
 
-			LOGFONT onLogFont = new LOGFONT();
-			System.Windows.Forms.SystemInformation.MenuFont.ToLogFont(onLogFont);
-			return onLogFont.ToString();
+			LOGFONT logFont = new LOGFONT();
+			System.Windows.Forms.SystemInformation.MenuFont.ToLogFont(logFont);
+			return logFont.ToString();
 		}
 
 
@@ -898,8 +895,8 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		/// </summary>
 		public static FontInfo convertToFontInfo(string fontString) {
 
-			Style oonStyle = new Style();
-			FontInfo fiiFontInfo = oonStyle.Font;
+			Style style = new Style();
+			FontInfo fontInfo = style.Font;
 
 			if (fontString.Length == 0) {
 				fontString = getMenuFontString();
@@ -907,13 +904,13 @@ namespace Autodesk.Productstream.Compass.Webserver {
 				return null;
 			}
 			try {
-				changeFontInfo(fiiFontInfo, fontString);
+				changeFontInfo(fontInfo, fontString);
 			} catch { 
 				// if invalid font setting we use the default menu font. client settings are not accepted.
-				changeFontInfo(fiiFontInfo, getMenuFontString());
+				changeFontInfo(fontInfo, getMenuFontString());
 			}
 
-			return fiiFontInfo;
+			return fontInfo;
 		}
 
 
@@ -1238,7 +1235,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 		/// </summary>
 		public static string getStackTrace(int depth, int omnit) {
 			System.Diagnostics.StackTrace ss = new System.Diagnostics.StackTrace(true);
-			string stackTraceResult = System.Environment.NewLine;
+			string newLine = System.Environment.NewLine;
 			StringBuilder theTraceBuilder = new StringBuilder(255);
 			for (int intFault = omnit; intFault < ss.FrameCount && intFault <= depth + omnit; intFault++) {
 				System.Diagnostics.StackFrame sf = ss.GetFrame(intFault);
@@ -1279,7 +1276,7 @@ namespace Autodesk.Productstream.Compass.Webserver {
 					}
 				}
 				if (intFault != ss.FrameCount - 1) {
-					theTraceBuilder.Append(stackTraceResult);
+					theTraceBuilder.Append(newLine);
 				}
 			}
 			return theTraceBuilder.ToString();

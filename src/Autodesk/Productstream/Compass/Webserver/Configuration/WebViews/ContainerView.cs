@@ -51,9 +51,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews {
 
 		public int ChildCount {
 			get {
-				int result = 0;
-				result = Component.GetComponentCount( false );
-				return result;
+				return Component.GetComponentCount( false );
 			}
 		}
 
@@ -82,9 +80,9 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews {
 		/// Any lookup or parse failure, including a bad index, returns defaultValue instead of
 		/// throwing.
 		/// </summary>
-		public bool IsChildAttributeTrue( int index, string value, bool defaultValue ) {
+		public bool IsChildAttributeTrue( int index, string name, bool defaultValue ) {
 			try {
-				return Utils.validateBoolValue( getChildAttribute( index, value ), defaultValue );
+				return Utils.validateBoolValue( getChildAttribute( index, name ), defaultValue );
 			}
 			catch( System.Runtime.InteropServices.COMException ) {
 			}
@@ -95,13 +93,13 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews {
 			return defaultValue;
 		}
 
-		public bool IsChildAttributeTrue( int index, string value ) {
-			string temp = getChildAttribute( index, value );
+		public bool IsChildAttributeTrue( int index, string name ) {
+			string attributeValue = getChildAttribute( index, name );
 			try {
-				return Utils.validateBoolValue( temp );
+				return Utils.validateBoolValue( attributeValue );
 			}
 			catch( ArgumentException ex ) {
-				throw new InvalidAttributeException( ex.Message, temp );
+				throw new InvalidAttributeException( ex.Message, attributeValue );
 			}
 		}
 
@@ -126,7 +124,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews {
 			catch( System.Runtime.InteropServices.COMException ex ) {
 				// The iterator signals its end with this COM error code; any other COM error is
 				// rethrown.
-				if( ex.ErrorCode != -2147467259 ) {
+				if( ex.ErrorCode != ErrorCodes.IteratorComponentIsNull ) {
 					throw;
 				}
 			}

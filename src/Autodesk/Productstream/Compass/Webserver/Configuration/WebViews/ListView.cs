@@ -46,7 +46,7 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews
 						catch (System.Runtime.InteropServices.COMException ex)
 						{
 							// The iterator signals its end with this code, as in ContainerView.
-							if (ex.ErrorCode != -2147467259)
+							if (ex.ErrorCode != ErrorCodes.IteratorComponentIsNull)
 								throw;
 						}
 						_fields.Sort(delegate(Field a, Field b) { return a.Position.CompareTo(b.Position); });

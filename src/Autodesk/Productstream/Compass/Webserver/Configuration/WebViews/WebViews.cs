@@ -199,11 +199,11 @@ namespace Autodesk.Productstream.Compass.Webserver.Configuration.WebViews {
 					// Only folder and favorite records are stored; the folder is set before the
 					// where clause so both describe the same record when read back through the
 					// getter.
-					string _recordPattern = value.KeyWhere;
+					string keyWhere = value.KeyWhere;
 					//1) set the folder, which shall be displayed (MUST be a folder)
 					webView.Folder = value.Folder;
 					//2) now save the where clause
-					GlobalFunctions.setString(webView,"LastFolder", _recordPattern);
+					GlobalFunctions.setString(webView,"LastFolder", keyWhere);
 				} 
 
 			}
